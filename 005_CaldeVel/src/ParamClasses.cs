@@ -31,8 +31,7 @@ namespace CaldeVel
 
         public float StartVal
         {
-            // This always returns 0, whichever experiment or transition it was built for.
-            get { return 0.0f; }
+            get { return (float)((_exp.Details.MassRangeInfo[_transitionIdx] as MRMMassRange)?.CollisionEnergy ?? 0.0); }
             set { throw new NotImplementedException(); }
         }
     }

@@ -140,10 +140,10 @@ namespace CaldeVel
         public float GetActualTimeFromPeriodAndCycle(int sample, int period, int experiment, int cycle)
         {
             var massSpec = _wiffFile.GetSample(sample-1).MassSpectrometerSample;
-            var exp = GetExperimentByPeriod(sample, period, experiment);
             var scanCounts = _scanCounts[sample-1];
             if(period >= scanCounts.Count)
                 return 0.0f;
+            var exp = GetExperimentByPeriod(sample, period, experiment);
             var firstCycle = 0;
             // Cycles are counted relative to the start of the period, so they are offset by the
             // previous boundary.
