@@ -215,7 +215,7 @@ namespace empower2mcds
             Tornero.TBase.AddMetadata(ref metadata, "OutputFolder", Options.FolderPath, false);
             Tornero.TBase.AddMetadata(ref metadata, "Username", Options.UserName, false);
             Tornero.TBase.AddMetadata(ref metadata, "Service", Options.Service, false);
-            Tornero.TBase.AddMetadata(ref metadata, "ProjectName", Options.SelectedProjectPath, false);
+            Tornero.TBase.AddMetadata(ref metadata, "ProjectName", string.Join(@"\", Options.SelectedProjectPath), false);
             Tornero.TBase.AddMetadata(ref metadata, "SampleNames", string.Join("|", Options.SampleNameInputList.Select(i => i.ToString()).ToList()), false);
             Tornero.TBase.AddMetadata(ref metadata, "SampleSetNames", string.Join("|", Options.SampleSetNameInputList.Select(i => i.ToString()).ToList()), false);
             Tornero.TBase.AddMetadata(ref metadata, "Injections", string.Join("|", Options.InjectionInputList.Select(i => i.ToString()).ToList()), false);

@@ -11,9 +11,8 @@ namespace empower2mcds.Tornero
         {
             int chrId = aChannel.Get("ChannelId");
 
-            // The Chrom object is created from its COM class id, and it reads nothing until the
-            // channel id is added to its Ids.
-            var chrom = (Chrom)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("976EE1A2-EEEE-11D0-A1A8-006097B18D3A")));
+            // The Chrom object reads nothing until the channel id is added to its Ids.
+            var chrom = new Chrom();
             chrom.Ids.Add(chrId);
 
             dynamic ranges = chrom.Ranges;

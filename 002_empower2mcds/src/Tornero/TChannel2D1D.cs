@@ -104,7 +104,7 @@ namespace empower2mcds.Tornero
                                 spectra = spectraData[2] as float[];
                                 if (spectra != null)
                                 {
-                                    TSpectrum.Process(i_ts+1, intensity, ref spectra, ref wavelength, ranges, aWriter);
+                                    TSpectrum.Process(i_ts+1, intensity, ref wavelength, ref spectra, ranges, aWriter);
                                     // Skips the throw below, which is reached only when a type
                                     // check above fails.
                                     continue;
