@@ -50,9 +50,9 @@ namespace chromeleon2mcds
           List<string> lDirectories = new List<string>();
           foreach (string tElement in aProcessedList.Where(x => !x.EndsWith(".tornero")).ToList()) 
           {
-            // The common prefix is computed on '\' segments before they are turned into '/'. With
+            // The common prefix is computed on '\' or '/' segments before they are joined with '/'. With
             // no directories it stays empty and the field is "".
-            lCommonDeepestDirectory = GetCommonDeepestDirectory(lCommonDeepestDirectory, tElement.Split('\\').ToList(), lIsVirgin);
+            lCommonDeepestDirectory = GetCommonDeepestDirectory(lCommonDeepestDirectory, tElement.Split('\\', '/').ToList(), lIsVirgin);
             lIsVirgin = false;
             lDirectories.Add(tElement.Replace("\\", "/"));
           }

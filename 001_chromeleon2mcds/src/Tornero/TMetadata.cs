@@ -3,8 +3,6 @@ using System.IO;
 using System.Text;
 
 using Thermo.Chromeleon.Sdk.Interfaces.Data;
-using Thermo.Chromeleon.Sdk.Interfaces.Instrument;
-using Thermo.Chromeleon.Sdk.Interfaces.Instrument.Method;
 
 namespace chromeleon2mcds.Tornero
 {

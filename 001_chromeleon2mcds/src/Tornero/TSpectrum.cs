@@ -17,8 +17,7 @@ namespace chromeleon2mcds.Tornero {
 
             // Metadata
             List<TMetadata> lMetadata = new List<TMetadata>();
-            // The value stored under BasePeakIntensity is IntegrationTime.
-            TBase.AddMetadata(ref lMetadata, "BasePeakIntensity", aSpec.IntegrationTime, true);
+            TBase.AddMetadata(ref lMetadata, "IntegrationTime", aSpec.IntegrationTime, true);
             TBase.AddMetadata(ref lMetadata, "ReferenceBandwidth", aSpec.ReferenceBandwidth, true);
             TBase.AddMetadata(ref lMetadata, "Comment", aSpec.Comment, true);
             TBase.AddMetadata(ref lMetadata, "ReferenceScanAxisValue", aSpec.ReferenceScanAxisValue, true);
