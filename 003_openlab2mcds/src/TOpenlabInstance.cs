@@ -152,9 +152,9 @@ namespace openlab2mcds
                 var timer = new TTiming("Get loadable results", true);
                 var resultsDirectory = await apiServiceDA.GetResultsDirectoryAsync();
                 var resultsFolderContents = await apiServiceDA.GetResultsFolderContentsAsync(resultsDirectory.Path);
-                // Each requested folder is matched only against the top-level subfolders. The
-                // output path nests deeper for each match, in list order. For example, ["A","B"]
-                // gives Project/A/B.
+                // Each requested folder is looked up inside the previous match, and the output path
+                // nests with it. For example, ["A","B"] exports the results folder A/B into
+                // Project/A/B.
                 if (Options.FolderPath.Count > 0)
                 {
                     foreach (var folder in Options.FolderPath)
@@ -166,6 +166,8 @@ namespace openlab2mcds
                             {
                                 folderDirectoryPath = Path.Combine(folderDirectoryPath, subfolder.Name);
                                 TFileSystem.SetupDirectory(folderDirectoryPath);
+                                resultsDirectory = (OLResultsDirectory)subfolder;
+                                resultsFolderContents = await apiServiceDA.GetResultsFolderContentsAsync(subfolder.Path);
                                 found = true;
                             }
                         }

@@ -27,6 +27,7 @@ namespace openlab2mcds
         internal class OptOpenlabFilter
         {
             internal string Project { get; set; }
+            internal string Folders { get; set; }
             internal string Sequences { get; set; }
             internal string InjectionRegexs { get; set; }
             internal string VialList { get; set; }
@@ -87,6 +88,8 @@ namespace openlab2mcds
                     ProjectName = aFilter.Project;
                 // Lists are split on '|'. For example, "S1|S2" gives two sequences, and an empty
                 // string gives one empty entry.
+                if (aFilter.Folders != null)
+                    FolderPath = new List<string>(aFilter.Folders.Split('|'));
                 if (aFilter.Sequences != null)
                     SequenceList = new List<string>(aFilter.Sequences.Split('|'));
                 if (aFilter.InjectionRegexs != null)

@@ -242,6 +242,7 @@ namespace openlab2mcds
 					TCommandLineOptions.OptKey),
 			new TCommandLineOptions.OptOpenlabFilterBinder(
 					TCommandLineOptions.OptProject, 
+					TCommandLineOptions.OptFolders, 
 					TCommandLineOptions.OptSequences, 
 					TCommandLineOptions.OptInjections),
 			TCommandLineOptions.OptOutputCodes);			

@@ -107,22 +107,25 @@ namespace openlab2mcds {
         }
 
         /// <summary>
-        /// Combines project, sequence and injection-filter options. The values stay as raw
+        /// Combines project, folder, sequence and injection-filter options. The values stay as raw
         /// '|'-separated strings here.
         /// </summary>
         internal class OptOpenlabFilterBinder : BinderBase<OptOpenlabFilter> {
             private readonly Option<string> _projectOption;
+            private readonly Option<string> _folderListOption;
             private readonly Option<string> _sequenceListOption;
             private readonly Option<string> _injectionListOption;
 
-            public OptOpenlabFilterBinder(Option<string> project, Option<string> sequenceList, Option<string> injectionList) {
+            public OptOpenlabFilterBinder(Option<string> project, Option<string> folderList, Option<string> sequenceList, Option<string> injectionList) {
                 _projectOption = project;
+                _folderListOption = folderList;
                 _sequenceListOption = sequenceList;
                 _injectionListOption = injectionList;
             }
 
             protected override OptOpenlabFilter GetBoundValue(BindingContext bindingContext) => new() {
                 Project = bindingContext.ParseResult.GetValueForOption(_projectOption),
+                Folders = bindingContext.ParseResult.GetValueForOption(_folderListOption),
                 Sequences = bindingContext.ParseResult.GetValueForOption(_sequenceListOption),
                 InjectionRegexs = bindingContext.ParseResult.GetValueForOption(_injectionListOption)
             };
@@ -152,13 +155,11 @@ namespace openlab2mcds {
             OptSequences.Arity = ArgumentArity.ExactlyOne;
             OptInjections.Arity = ArgumentArity.ExactlyOne;
 
-            // The batch check uses OptFolder (-o) and OptProject (-p), while the message names -f
-            // and -p. Batch mode is rejected only when either of them is absent.
             OptBatch.AddValidator(result => {
                 if (result.GetValueForOption(OptBatch)) {
                     if (result.GetValueForOption(OptFolder) == null ||
                         result.GetValueForOption(OptProject) == null) {
-                        result.ErrorMessage = "The options -f and -p are mandatory in batch mode";
+                        result.ErrorMessage = "The options -o and -p are mandatory in batch mode";
                     }
                 }
             });

@@ -1,4 +1,3 @@
-using openlab2mcds.Data;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -92,8 +92,8 @@ namespace openlab2mcds.Tornero
                     }
 
                     OLResultsDirectory newDirectory = (OLResultsDirectory)aSubDirectory;
-                    // The parent's contents object is passed, not the subfolder's own.
-                    int fileResult = TFolder.Process(newDirectory, aResultsDirectoryContents, newDirectoryPath, aOptions, aTorneroMetadata, ref aProcessedList);
+                    var newDirectoryContents = aApi.GetResultsFolderContentsAsync(newDirectory.Path).GetAwaiter().GetResult();
+                    int fileResult = TFolder.Process(newDirectory, newDirectoryContents, newDirectoryPath, aOptions, aTorneroMetadata, ref aProcessedList);
                     if (result < fileResult) result = fileResult;
                 }
             }

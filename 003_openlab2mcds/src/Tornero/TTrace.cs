@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Agilent.OpenLab.Framework.DataAccess;
-using Agilent.OpenLab.Framework.DataAccess.Acquisition;
 
 namespace openlab2mcds.Tornero
 {

@@ -19,8 +19,8 @@ namespace openlab2mcds.Tornero
     {
       Value = value;
       // Type codes: byte 1, int 4, double 8; string and any other type fall back to 0.
-      MetadataType = (Value is byte) ? 1 : (Value is int) ? 4 : (Value is double) ? 8 :
-        (Value is string) ? 0 : 0;
+      MetadataType = (byte)((Value is byte) ? 1 : (Value is int) ? 4 : (Value is double) ? 8 :
+        (Value is string) ? 0 : 0);
       string format = "{0} [{1}]: {2}";
       if (isTraceLog)
       {
