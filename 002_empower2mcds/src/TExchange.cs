@@ -48,9 +48,9 @@ namespace empower2mcds
 
                     foreach (string dir in dirList)
                     {
-                        // Splits on backslashes before they are replaced, so a\b\c and a\b\d give
-                        // a common folder of a/b.
-                        deepestList = GetCommonDeepestDirectory(deepestList, dir.Split('\\').ToList(), isFirst);
+                        // Splits on backslashes or slashes before they are replaced, so a\b\c and
+                        // a/b/d give a common folder of a/b.
+                        deepestList = GetCommonDeepestDirectory(deepestList, dir.Split('\\', '/').ToList(), isFirst);
                         isFirst = false;
                         directories.Add(dir.Replace("\\", "/"));
                     }

@@ -53,6 +53,7 @@ namespace empower2mcds.Tests
             JObject exchangeJson = JObject.Parse(File.ReadAllText(exchange));
             Assert.Equal(4, exchangeJson["tornero_files"].Count());
             Assert.Equal(new[] { "P", "P/Sub" }, exchangeJson["directories"].Select(d => ((string)d).Substring(Data.Out.Length + 1)));
+            Assert.Equal(Path.Combine(Data.Out, "P"), (string)exchangeJson["common_deepest_directory"]);
             Assert.True(File.Exists(log));
         }
 
