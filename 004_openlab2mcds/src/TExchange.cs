@@ -34,7 +34,7 @@ namespace openlab2mcds {
                 // Folds each directory path into the shared leading segments, e.g. a\b\c and a\b\d
                 // give a/b.
                 lCommonDirectory = GetCommonDeepestDirectory(lCommonDirectory,
-                    x.Split('\\').ToList(), lFirst);
+                    x.Split('\\', '/').ToList(), lFirst);
                 lFirst = false;
                 lHostList.Add(x.Replace("\\", "/"));
             }
