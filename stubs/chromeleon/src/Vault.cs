@@ -1,8 +1,19 @@
 // Stand-in for the Chromeleon SDK: the data vaults. A data vault is a folder under the data root (env var
-// CHROMELEON_SDK_DATA, default: stubs/chromeleon/data) holding vault.json (its users); inside it every folder
-// is a Chromeleon folder, except those holding sequence.json, which are sequences (their injections, each
-// with its signals, spectral fields and MS raw items, are in that file). Axis ranges, steps, MS file header
-// figures and base peaks are worked out from the data points.
+// CHROMELEON_SDK_DATA, default: stubs/chromeleon/data) holding vault.json: {"users":[{"name","password","roles":[..]}]}.
+// Inside it every folder is a Chromeleon folder, except those holding sequence.json, which are sequences:
+//   {"description","instrument","created","updated","injections":[injection, ...]}
+//   injection: {"name","created","updated","comment","concentrationLevel","dilutionFactor","identification","type"
+//     (InjectionType),"volume","injectTime","instrumentMethod","position","processingMethod","status" (InjectionStatus),
+//     "weight","signals":[..],"spectralFields":[..],"msRawItems":[..]}
+//   signal: {"name","device","label","user","continuous","evaluated","finished","virtual","timeAxis","signalAxis",
+//     "points":[[time, value], ...]}; an axis is {"quantity","unit"}
+//   spectral field: {"name","device","serialNumber","detectorType","finished","timeContinuous","scanAxis","signalAxis",
+//     "timeAxis","metadata":[{"name","value","digits"}],"spectra":[{"time","integrationTime","referenceBandwidth",
+//     "referenceWavelength","comment","metadata","points":[[wavelength, value], ...]}]}
+//   MS raw item: as a spectral field, plus "model","hardwareVersion","softwareVersion","expectedRuntime",
+//     "massResolution","toleranceUnit", with "scans":[{"time","filter","centroid","points":[[m/z, intensity], ...]}]
+// Axis ranges, steps, MS file header figures (first/last scan, times, masses, intensities) and base peaks are worked
+// out from the points.
 using System;
 using System.Collections.Generic;
 using System.IO;
