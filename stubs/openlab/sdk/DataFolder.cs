@@ -21,7 +21,7 @@ namespace Agilent.OpenLab
                 string root = Environment.GetEnvironmentVariable("OPENLAB_DATA");
                 if (!string.IsNullOrEmpty(root))
                     return root;
-                for (var dir = new DirectoryInfo(Path.GetDirectoryName(typeof(DataFolder).Assembly.Location)); dir != null; dir = dir.Parent)
+                for (var dir = new DirectoryInfo(Path.GetDirectoryName(new Uri(typeof(DataFolder).Assembly.CodeBase).LocalPath)); dir != null; dir = dir.Parent)
                 {
                     string candidate = Path.Combine(dir.FullName, "stubs", "openlab", "data");
                     if (Directory.Exists(candidate))

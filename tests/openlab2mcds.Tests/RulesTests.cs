@@ -1,0 +1,89 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using Xunit;
+
+namespace openlab2mcds.Tests
+{
+    /// <summary>
+    /// The rules and error paths that the jobs rest on: options, selection errors, logon, the
+    /// overwrite rule and TApiService's reply handling.
+    /// </summary>
+    [Collection("OpenLab server")]
+    public class RulesTests
+    {
+        [Theory]
+        [InlineData("-b|-p|Demo", "The options -o and -p are mandatory in batch mode")]
+        [InlineData("-b|-p|Demo|-o|/no/such/folder", "Output directory not found")]
+        [InlineData("-b|-o|/tmp", "The options -o and -p are mandatory in batch mode")]
+        public void InvalidOptionsAreRefused(string aArgs, string aMessage)
+        {
+            var (code, output) = TServer.Run(aArgs.Split('|'));
+
+            Assert.Equal(-1, code);
+            Assert.Contains(aMessage, output);
+        }
+
+        [Theory]
+        [InlineData("-u|admin|-k|wrong|-p|Demo", "Login failed: Invalid user name or password.")]
+        [InlineData("-u|admin|-k|openlab|-p|Nope", "Project 'Nope' not found")]
+        [InlineData("-u|admin|-k|openlab|-p|Demo|-f|Nope", "Unable to get Nope directory in Results")]
+        [InlineData("-u|admin|-k|openlab|-p|Demo|-f|Sub|-s|SeqB", "Sequence not found.")]
+        [InlineData("-u|admin|-k|openlab|-p|Empty", "No folders, sequences or single samples were found.")]
+        [InlineData("-u|admin|-k|openlab|-p|Demo|-s|SeqB|-i|Blank", "Injection Blank-1 has no linked processing method: skipping injection.")]
+        public void ExportErrorsEndWithMinusOne(string aArgs, string aMessage)
+        {
+            string folder = TServer.NewFolder();
+            var args = new[] { "-b", "-o", folder }.Concat(aArgs.Split('|')).ToArray();
+
+            var (code, output) = TServer.Run(args);
+
+            Assert.Equal(-1, code);
+            Assert.Contains(aMessage, output);
+            Assert.Empty(TServer.Files(folder));
+        }
+
+        [Fact]
+        public void ExistingFilesAreKeptUnlessOverwriteIsSet()
+        {
+            string folder = TServer.NewFolder();
+            var args = TServer.Logon.Concat(new[] { "-b", "-p", "Demo", "-o", folder, "-s", "SeqB" }).ToArray();
+            string file = Path.Combine(folder, "Demo", "SeqB", "RawUV-1.tornero");
+            Assert.Equal(0, TServer.Run(args).Code);
+            File.WriteAllText(file, "old");
+
+            var (code, output) = TServer.Run(args);
+
+            Assert.Equal(-1, code);
+            Assert.Contains($"File '{file}' already exists and overwriting is not allowed.", output);
+            Assert.Equal("old", File.ReadAllText(file));
+
+            Assert.Equal(0, TServer.Run(args.Concat(new[] { "-w" }).ToArray()).Code);
+            Assert.Equal("RawUV-1", new TTorneroFile(file).InjectionName);
+        }
+
+        [Theory]
+        [InlineData(HttpStatusCode.OK, "application/json", "{\"Payload\":{\"Name\":\"LC-1\"}}", "LC-1", null)]
+        [InlineData(HttpStatusCode.OK, "application/json", "{\"Payload\":null,\"Error\":{\"Details\":\"none\"}}", null, null)]
+        [InlineData(HttpStatusCode.BadRequest, "application/json", "{\"Code\":\"400\",\"Message\":\"Bad location\"}", null, "Bad location")]
+        [InlineData(HttpStatusCode.NotFound, "application/json", "{\"Error\":\"No such sample\",\"ErrorCode\":\"404\"}", null, "No such sample")]
+        [InlineData(HttpStatusCode.InternalServerError, "text/plain", "down", null, "InternalServerError Unknown error occurred.")]
+        public void ApiRepliesAreUnwrappedOrRaised(HttpStatusCode aStatus, string aType, string aBody, string aName, string aError)
+        {
+            var reply = new HttpResponseMessage(aStatus) { Content = new StringContent(aBody, Encoding.UTF8, aType) };
+            var service = new TApiService(new HttpClient());
+
+            if (aError != null)
+            {
+                Assert.Equal(aError, Assert.Throws<HttpRequestException>(() => service.HandleResponseSingle<OLInstrument>(reply).GetAwaiter().GetResult()).Message);
+                return;
+            }
+            Assert.Equal(aName, service.HandleResponseSingle<OLInstrument>(reply).GetAwaiter().GetResult()?.Name);
+            reply.Content = new StringContent(aBody.Replace("{\"Name\":\"LC-1\"}", "[{\"Name\":\"LC-1\"}]"), Encoding.UTF8, aType);
+            Assert.Equal(aName == null ? new string[0] : new[] { aName }, service.HandleResponseList<OLInstrument>(reply).GetAwaiter().GetResult().Select(i => i.Name));
+        }
+    }
+}
