@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
@@ -47,7 +48,7 @@ namespace openlab2mcds.Tests
             var (code, _) = TServer.Run(TServer.Logon.Concat(new[] { "-b", "-p", "Demo", "-o", folder, "-e", exchange, "-l", log }).ToArray());
 
             Assert.Equal(0, code);
-            Assert.Equal(new[] { "Demo/SeqB/RawUV-1.tornero", "Demo/Single-1.tornero", "Demo/Sub/SeqA/Mix-1.tornero", "Demo/Sub/SeqA/Std-1.tornero" }, TServer.Files(folder));
+            Assert.Equal(new[] { "Demo/SeqB/RawUV-1.tornero", "Demo/Single-1.tornero", "Demo/Sub/SeqA/Mix-1.tornero", "Demo/Sub/SeqA/Std-1.tornero", "Demo/Sub2/Deep/SeqC/Check-1.tornero" }, TServer.Files(folder));
 
             var std = new TTorneroFile(Path.Combine(folder, "Demo", "Sub", "SeqA", "Std-1.tornero"));
             Assert.Equal(new byte[] { 4, 0, 0, 0, 0x4d, 1, 0, 0, 0x4f, 0x70, 4, 8, 2, 2, 0x20, 0x22 }, std.Header);
@@ -67,9 +68,22 @@ namespace openlab2mcds.Tests
             Assert.Equal(("Single Sample", 6), (single.SequenceName, single.Channels.Count));
 
             var json = JObject.Parse(File.ReadAllText(exchange));
-            Assert.Equal(4, json["tornero_files"].Count());
+            Assert.Equal(5, json["tornero_files"].Count());
             Assert.Equal(Path.Combine(folder, "Demo").Replace('\\', '/'), (string)json["common_deepest_directory"]);
             Assert.Contains("Injection Blank-1 has no linked processing method: skipping injection.", File.ReadAllText(log));
+        }
+
+        [Fact]
+        public void BatchExportGivesEachSubFolderOneSubdirectoryEntry()
+        {
+            string folder = TServer.NewFolder();
+            string nested = Path.Combine(folder, "Demo", "Sub2", "Deep", "SeqC", "Check-1.tornero");
+
+            TServer.Run(TServer.Logon.Concat(new[] { "-b", "-p", "Demo", "-o", folder }).ToArray());
+
+            Assert.Equal("Sub", new TTorneroFile(Path.Combine(folder, "Demo", "Sub", "SeqA", "Std-1.tornero")).Tornero["Subdirectory"]);
+            Assert.Equal("Sub2/Deep", new TTorneroFile(nested).Tornero["Subdirectory"]);
+            Assert.Single(Regex.Matches(File.ReadAllText(nested), "Subdirectory"));
         }
 
         [Theory]
@@ -123,7 +137,7 @@ namespace openlab2mcds.Tests
             Assert.Equal(new[] { "Demo", "Empty" }, Call(selection, () => Find<ComboBox>(selection, "comboBoxCurrentProject").Items.Cast<string>().ToArray()));
             Assert.Equal("Single-1", Call(selection, () => list.Items[0].SubItems[1].Text));
             var sub = Call(selection, () => tree.Nodes[0].Nodes[0]);
-            Assert.Equal(("Sub", "SeqA", "SeqB"), Call(selection, () => (sub.Text, sub.Nodes[0].Text, tree.Nodes[0].Nodes[1].Text)));
+            Assert.Equal(("Sub", "SeqA", "SeqB"), Call(selection, () => (sub.Text, sub.Nodes[0].Text, tree.Nodes[0].Nodes[2].Text)));
             Call(selection, () => tree.SelectedNode = sub.Nodes[0]);
             WaitFor(() => Call(selection, () => tree.Enabled && list.Items.Count == 2));
             Call(selection, () => list.Items.Cast<ListViewItem>().First(i => i.SubItems[1].Text == "Std-1").Selected = true);

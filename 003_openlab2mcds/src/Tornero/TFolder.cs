@@ -80,20 +80,21 @@ namespace openlab2mcds.Tornero
                     TFileSystem.SetupDirectory(newDirectoryPath);
 
                     var x = aTorneroMetadata.FirstOrDefault(m => (m.Key == "Subdirectory"));
+                    var subMetadata = aTorneroMetadata.Where(m => m.Key != "Subdirectory").ToList();
                     if (x != null)
                     {
-                        // AddMetadata receives the shared list, so the subdirectory path grows as
-                        // the recursion goes deeper. It joins onto any value already there.
-                        TBase.AddMetadata(ref aTorneroMetadata, "Subdirectory", Path.Combine(x.Value, aSubDirectory.Name), false);
+                        // Each subfolder gets its own copy of the list, with one subdirectory
+                        // entry: the parent's value joined with the subfolder's name.
+                        TBase.AddMetadata(ref subMetadata, "Subdirectory", Path.Combine(x.Value, aSubDirectory.Name), false);
                     }
                     else
                     {
-                        TBase.AddMetadata(ref aTorneroMetadata, "Subdirectory", aSubDirectory.Name, false);
+                        TBase.AddMetadata(ref subMetadata, "Subdirectory", aSubDirectory.Name, false);
                     }
 
                     OLResultsDirectory newDirectory = (OLResultsDirectory)aSubDirectory;
                     var newDirectoryContents = aApi.GetResultsFolderContentsAsync(newDirectory.Path).GetAwaiter().GetResult();
-                    int fileResult = TFolder.Process(newDirectory, newDirectoryContents, newDirectoryPath, aOptions, aTorneroMetadata, ref aProcessedList);
+                    int fileResult = TFolder.Process(newDirectory, newDirectoryContents, newDirectoryPath, aOptions, subMetadata, ref aProcessedList);
                     if (result < fileResult) result = fileResult;
                 }
             }
