@@ -405,14 +405,13 @@ namespace chromeleon2mcds
 							
 							if (wSequence.Parent is IFolder wFolder)
 							{
-								// Folders are stored relative to their data vault here, but an
-								// injection directly under a folder stores the full folder URL.
+								// Folders are stored relative to their data vault.
 								wFolders.Add(GetRelativeUrl(wFolder));
 							}
 						}
 						else if (wInjection.Parent is IFolder wFolder)
 						{
-							wFolders.Add(wFolder.Url.ToString());
+							wFolders.Add(GetRelativeUrl(wFolder));
 						}
 					}
 					else if ( wItem is ISequence wSequence)

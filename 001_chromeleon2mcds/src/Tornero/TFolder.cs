@@ -61,6 +61,7 @@ namespace chromeleon2mcds.Tornero
                         // the list grows by two entries per successful injection.
                         aProcessedList.Add(lProcessedFolder);
                         aProcessedList.Add(lFolderDirectoryPath);
+                        lExitCodeSource = 0;
                     }
                     else
                     {
