@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 using CaldeVel;
 using Xunit;
 
@@ -15,8 +17,9 @@ namespace CaldeVel.Tests
         private const string cFile = """
             { "Samples": [
               { "Details": { "SampleName": "S1", "SampleID": "ID1", "Vial": "V1", "Rack": "R1", "AcquisitionDateTime": "2020-01-02T03:04:05",
-                             "AcquisitionMethodName": "M1", "InstrumentName": "I1", "DADDetectorName": "D1",
-                             "CustomFields": [ { "Name": "Study", "Value": "X7" } ], "Peaks": [ { "Name": "Caf", "Concentration": 2.5 } ] },
+                             "AcquisitionMethodName": "M1", "InstrumentName": "I1", "DADDetectorName": "D1", "SampleComment": "O'Neil <5> & \"dry\"",
+                             "CustomFields": [ { "Name": "Note's", "Value": "a<b>" }, { "Name": "Study", "Value": "X7" } ],
+                             "Peaks": [ { "Name": "Caf", "Concentration": 2.5 }, { "Name": "<Caf>", "Concentration": 1 } ] },
                 "MethodXml": "<Method/>",
                 "MassSpectrometerSample": { "Experiments": [
                   { "Details": { "ExperimentType": "MS", "ExperimentName": "Q1", "Polarity": "Positive", "SourceType": "ESI",
@@ -217,7 +220,11 @@ namespace CaldeVel.Tests
             Assert.Equal(("M1", "<Method/>", "I1"), (method.Description, method.MethodXML, config));
             Assert.StartsWith("<?xml version='1.0' encoding='UTF-8'?><SampleInfo>", method.SampleInfoXML);
             Assert.Contains("<Item name='SampleName' value='S1'/>", method.SampleInfoXML);
-            Assert.Contains("<Item name='Study' value='X7'/><Item name='Peak0' peakName='Caf' concentration='2.5'/></SampleInfo>", method.SampleInfoXML);
+            Assert.Contains("<Item name='Study' value='X7'/><Item name='Peak0' peakName='Caf' concentration='2.5'/>", method.SampleInfoXML);
+            // Quotes, angle brackets and ampersands in values and names read back as they are.
+            var items = XDocument.Parse(method.SampleInfoXML).Root.Elements().ToList();
+            Assert.Equal(("O'Neil <5> & \"dry\"", "a<b>", "<Caf>"), ((string)items.Single(i => (string)i.Attribute("name") == "SampleComment").Attribute("value"),
+                (string)items.Single(i => (string)i.Attribute("name") == "Note's").Attribute("value"), (string)items.Last().Attribute("peakName")));
         }
     }
 }
