@@ -1,7 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using chromeleon2mcds.Tornero;
+using Thermo.Chromeleon.Sdk.Common;
+using Thermo.Chromeleon.Sdk.Interfaces.Data;
 using Xunit;
 
 namespace chromeleon2mcds.Tests
@@ -114,6 +117,35 @@ namespace chromeleon2mcds.Tests
                 Assert.Empty(wProcessed);
                 Assert.Empty(wVault.Files());
             }
+        }
+
+        [Fact]
+        public void FolderWhoseInjectionIsExportedGivesZero()
+        {
+            using (var wVault = new TestVault())
+            {
+                var wOptions = new TOptions(false, true, new TOptions.OptFileSystem {Folder = wVault.Output},
+                    new TOptions.OptAuthentication(), new TOptions.OptChromeleonFilter());
+                CmSdk.GetItemFactory().TryGetItem(new Uri(TestVault.Url + "/Projects/SeqB?Sample_1"), out IDataItem wInjection);
+                var wProcessed = new List<string>();
+
+                Assert.Equal(0, TFolder.Process(new TLooseFolder {Items = {wInjection}}, wOptions, wVault.Output, new List<TMetadata>(), ref wProcessed));
+                Assert.Single(wVault.Files());
+            }
+        }
+
+        /// <summary>A folder holding an injection directly, which the stand-in's folders on disk cannot.</summary>
+        private class TLooseFolder : IFolder
+        {
+            internal readonly List<IDataItem> Items = new List<IDataItem>();
+            public string Name => "Loose";
+            public Uri Url => new Uri(TestVault.Url + "/Loose");
+            public IParentItem Parent => null;
+            public IDataVault DataVault => null;
+            public IOperationInfo Creation => null;
+            public IOperationInfo LastUpdate => null;
+            public void Reload() { }
+            public IEnumerable<IDataItem> Children => Items;
         }
 
         [Fact]
