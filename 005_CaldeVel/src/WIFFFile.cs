@@ -71,12 +71,16 @@ namespace CaldeVel
 
         public int GetActualNumberOfPeriods(int sample)
         {
+            if(_scanCounts == null)
+                throw new System.IO.InvalidDataException();
             // Sample numbers from callers are one-based, so sample 1 reads index 0.
             return _scanCounts[sample-1].Count;
         }
 
         public int GetNumberOfExperiments(int sample, int period)
         {
+            if(_scanCounts == null)
+                throw new System.IO.InvalidDataException();
             var massSpec = _wiffFile.GetSample(sample-1).MassSpectrometerSample;
             var scanCounts = _scanCounts[sample-1];
             // A period past the last boundary reports 0 experiments. Period 0 covers every
@@ -101,6 +105,8 @@ namespace CaldeVel
 
         public int GetActualNumberOfCycles(int sample, int period)
         {
+            if(_scanCounts == null)
+                throw new System.IO.InvalidDataException();
             var scanCounts = _scanCounts[sample-1];
             if(period >= scanCounts.Count)
                 return 0;
@@ -112,6 +118,8 @@ namespace CaldeVel
 
         private MSExperiment GetExperimentByPeriod(int sample, int period, int experiment)
         {
+            if(_scanCounts == null)
+                throw new System.IO.InvalidDataException();
             var massSpec = _wiffFile.GetSample(sample-1).MassSpectrometerSample;
             var scanCounts = _scanCounts[sample-1];
             if(period < 0 || period >= scanCounts.Count)
@@ -139,6 +147,8 @@ namespace CaldeVel
 
         public float GetActualTimeFromPeriodAndCycle(int sample, int period, int experiment, int cycle)
         {
+            if(_scanCounts == null)
+                throw new System.IO.InvalidDataException();
             var massSpec = _wiffFile.GetSample(sample-1).MassSpectrometerSample;
             var scanCounts = _scanCounts[sample-1];
             if(period >= scanCounts.Count)
