@@ -1,6 +1,5 @@
 using System;
 using System.CommandLine;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 
 namespace empower2mcds {
@@ -15,7 +14,7 @@ namespace empower2mcds {
         /// functionality.
         /// </summary>
         [STAThread]
-        static async Task<int> Main(string[] args) {
+        static int Main(string[] args) {
 #if BETA
             string beta = " (BETA)";
 #else
@@ -52,7 +51,7 @@ namespace empower2mcds {
                   TCommandLineOptions.OptInjections, TCommandLineOptions.OptVials),
                 TCommandLineOptions.OptOutputCodes);
 
-            if(await rootCommand.InvokeAsync(args) != 0) {
+            if(rootCommand.Invoke(args) != 0) {
                 Environment.ExitCode = -1;
             }
             return Environment.ExitCode;

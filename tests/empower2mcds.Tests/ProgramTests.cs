@@ -27,6 +27,13 @@ namespace empower2mcds.Tests
             Assert.Contains(aExpected, output);
         }
 
+        /// <summary>
+        /// The runtime starts the entry point on a single-threaded apartment only when the entry point itself says so.
+        /// </summary>
+        [Fact]
+        public void EntryPointIsSingleThreadedApartment() =>
+            Assert.NotEmpty(typeof(TOptions).Assembly.EntryPoint.GetCustomAttributes(typeof(STAThreadAttribute), false));
+
         [Theory]
         [InlineData("db.json", 0)]
         [InlineData("missing.json", -1)]
