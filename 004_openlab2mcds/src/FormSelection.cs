@@ -139,10 +139,13 @@ namespace openlab2mcds
 
                 retrievingInformationLock();
                 // LoadNodeContents returns its error as text rather than throwing on the worker.
-                // The error is raised here on the UI thread.
+                // The error is raised here on the UI thread, after the controls are unlocked.
                 string errorMessage = await Task<string>.Run(() => LoadNodeContents(pathList, nodeInfo.Type, nodeInfo.NameExt));
                 if (!string.IsNullOrEmpty(errorMessage))
+                {
+                    retrievingInformationUnlock();
                     throw new ApplicationException(errorMessage);
+                }
 
                 if (treeViewDataSelection.SelectedNode != null)
                 {

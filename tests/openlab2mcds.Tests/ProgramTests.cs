@@ -161,6 +161,31 @@ namespace openlab2mcds.Tests
             Assert.Equal("True", interactive.Tornero["Interactive"]);
         }
 
+        [Fact]
+        public void SelectionStaysUsableWhenAFolderFailsToLoad()
+        {
+            var main = new Thread(() => Application.Run(new FormSelection(new TOptions { UserTicket = "ticket" }))) { IsBackground = true };
+            main.SetApartmentState(ApartmentState.STA);
+            main.Start();
+            var selection = WaitForForm(f => f is FormSelection);
+            var tree = Find<TreeView>(selection, "treeViewDataSelection");
+            WaitFor(() => Call(selection, () => tree.Enabled && tree.Nodes.Count > 0));
+
+            // The project data is gone when the folder Sub is first selected.
+            string data = Environment.GetEnvironmentVariable("OPENLAB_DATA");
+            Environment.SetEnvironmentVariable("OPENLAB_DATA", TServer.NewFolder());
+            try
+            {
+                Call(selection, () => tree.SelectedNode = tree.Nodes[0].Nodes[0]);
+                WaitFor(() => Call(selection, () => tree.Enabled && Find<ComboBox>(selection, "comboBoxCurrentProject").Enabled));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("OPENLAB_DATA", data);
+                selection.BeginInvoke((Action)(() => selection.Close()));
+            }
+        }
+
         private static T Find<T>(Form aForm, string aName) where T : Control
         {
             return Call(aForm, () => (T)aForm.Controls.Find(aName, true).Single());
