@@ -175,7 +175,7 @@ namespace empower2mcds
 		{
 			if (!Interactive)
 			{
-				if (string.IsNullOrEmpty(FolderPath) && SelectedProjectPath.Count < 1)
+				if (string.IsNullOrEmpty(FolderPath) || SelectedProjectPath.Count < 1)
 				{
 					ErrorMessages.Add("Non-interactive mode requires an output directory (-f) and a project path (-p)");
 				}

@@ -119,6 +119,17 @@ namespace empower2mcds.Tests
             Assert.Empty(Data.Files());
         }
 
+        [Theory]
+        [InlineData("out", null)]
+        [InlineData(null, "P")]
+        public void BatchOptionsNeedFolderAndProject(string aFolder, string aProject)
+        {
+            TOptions options = new TOptions(false, true, false, new TOptions.OptFileSystem { Folder = aFolder },
+                new TOptions.OptAuthentication(), new TOptions.OptEmpowerFilter { Project = aProject });
+            options.Configure();
+            Assert.Single(options.ErrorMessages);
+        }
+
         [Fact]
         public void ExistingFilesAreKeptUnlessOverwrite()
         {
