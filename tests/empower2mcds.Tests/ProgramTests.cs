@@ -143,6 +143,14 @@ namespace empower2mcds.Tests
         }
 
         [Fact]
+        public void NullMetadataIsWrittenAsEmptyString()
+        {
+            MemoryStream stream = new MemoryStream();
+            new Tornero.TTypedMetadata<string>("Key", null).Write(new BinaryWriter(stream));
+            Assert.True(TestData.Holds(stream.ToArray(), "Key", (byte)0, 0));
+        }
+
+        [Fact]
         public void BuildTreeFromBackslashPaths()
         {
             var tree = new Tornero.TProject();

@@ -35,9 +35,8 @@ namespace empower2mcds.Tornero
                     aWriter.Write((float)Convert.ChangeType(Value, typeof(float)));
                     break;
                 case 0:  // string
-                    // A null Value converts to null here, which is then passed to the string
-                    // writer.
-                    TBase.WriteString((string)Convert.ChangeType(Value, typeof(string)), aWriter);
+                    // A null Value converts to null here and is written as an empty string.
+                    TBase.WriteString((string)Convert.ChangeType(Value, typeof(string)) ?? "", aWriter);
                     break;
                 default:
                     throw new Exception("Faltal error (Metadata)");
@@ -112,7 +111,7 @@ namespace empower2mcds.Tornero
             }
             else
             {
-                return aValue.ToString();
+                return aValue?.ToString();
             }
         }
     }
