@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using System;
+using System.Globalization;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -111,7 +112,7 @@ namespace openlab2mcds
 
                             if (job.Payload is null)
                             {
-                                TLogger.Error($"Payload is null for API reponse of type {typeof(T).Name}. Reason: {apiResponse.Error?.Details}. (202)");
+                                TLogger.Error($"Payload is null for API reponse of type {typeof(T).Name}. Reason: {job.Error?.Details}. (202)");
                                 return default;
                             }
 
@@ -392,7 +393,7 @@ namespace openlab2mcds
         public async Task<OLResultsFolderContents> GetResultsFolderContentsAsync(string aPath)
         {
             SetupDABaseUri();
-            var requestUri = $"{_daBaseUri}/directories/results/contents?path={aPath}";
+            var requestUri = $"{_daBaseUri}/directories/results/contents?path={WebUtility.UrlEncode(aPath)}";
 
             var response = await _httpClient.GetAsync(requestUri);
             var responseBody = await response.Content.ReadAsStringAsync();
@@ -467,7 +468,7 @@ namespace openlab2mcds
         public async Task<OLProcessingMethodDirectoryContents> GetProcessingMethodDirectoryContentsAsync(string aPath)
         {
             SetupDABaseUri();
-            var requestUri = $"{_daBaseUri}/directories/methods/contents?path={aPath}";
+            var requestUri = $"{_daBaseUri}/directories/methods/contents?path={WebUtility.UrlEncode(aPath)}";
 
             var response = await _httpClient.GetAsync(requestUri);
             var responseBody = await response.Content.ReadAsStringAsync();
@@ -604,7 +605,7 @@ namespace openlab2mcds
             var location = WebUtility.UrlEncode(aLocation);
             // A null aTime sends "time=" with an empty value.
             var requestUri = $"{_daBaseUri}/injections/{aInjectionId}/signals/{aSignalId}/spectrumdata?" +
-                $"location={location}&time={aTime}&timeUnit={aTimeUnit}";
+                $"location={location}&time={aTime?.ToString(CultureInfo.InvariantCulture)}&timeUnit={aTimeUnit}";
 
             var response = await _httpClient.GetAsync(requestUri);
 
@@ -617,7 +618,7 @@ namespace openlab2mcds
             SetupDABaseUri();
             var location = WebUtility.UrlEncode(aLocation);
             var requestUri = $"{_daBaseUri}/injections/{aInjectionId}/signals/{aSignalId}/extractspectrum?" +
-                $"location={location}&minTime={aMinTime}&maxTime={aMaxTime}&timeUnit={aTimeUnit}";
+                $"location={location}&minTime={aMinTime.ToString(CultureInfo.InvariantCulture)}&maxTime={aMaxTime.ToString(CultureInfo.InvariantCulture)}&timeUnit={aTimeUnit}";
             // Extraction is a POST with no body; every parameter travels in the query string.
             var request = new HttpRequestMessage(HttpMethod.Post, requestUri);
 

@@ -1,16 +1,20 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace openlab2mcds.Tests
 {
     /// <summary>
     /// The rules and error paths that the jobs rest on: options, selection errors, logon, the
-    /// overwrite rule and TApiService's reply handling.
+    /// overwrite rule and TApiService's reply handling and queries.
     /// </summary>
     [Collection("OpenLab server")]
     public class RulesTests
@@ -84,6 +88,45 @@ namespace openlab2mcds.Tests
             Assert.Equal(aName, service.HandleResponseSingle<OLInstrument>(reply).GetAwaiter().GetResult()?.Name);
             reply.Content = new StringContent(aBody.Replace("{\"Name\":\"LC-1\"}", "[{\"Name\":\"LC-1\"}]"), Encoding.UTF8, aType);
             Assert.Equal(aName == null ? new string[0] : new[] { aName }, service.HandleResponseList<OLInstrument>(reply).GetAwaiter().GetResult().Select(i => i.Name));
+        }
+
+        [Fact]
+        public void ApiQueriesCarryFolderPathsAndTimesAsGiven()
+        {
+            var handler = new TRecordingHandler();
+            var service = new TApiService(new HttpClient(handler) { BaseAddress = new Uri("https://localhost:52088") });
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                service.GetResultsFolderContentsAsync("R&D #1+2").GetAwaiter().GetResult();
+                service.GetProcessingMethodDirectoryContentsAsync("R&D #1+2").GetAwaiter().GetResult();
+                service.GetSpectrumDataAsync("I1", "M1", "SeqA.rslt", 0.5, "Minutes").GetAwaiter().GetResult();
+                service.ExtractSpectrumAsync("I1", "C9", "SeqA.rslt", 0.25, 0.75).GetAwaiter().GetResult();
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+
+            string Query(int aRequest, string aKey) => handler.Uris[aRequest].Query.TrimStart('?').Split('&')
+                .Select(p => p.Split('=')).Where(p => p[0] == aKey).Select(p => WebUtility.UrlDecode(p[1])).Single();
+            Assert.Equal(("R&D #1+2", "R&D #1+2"), (Query(0, "path"), Query(1, "path")));
+            Assert.Equal(("0.5", "0.25", "0.75"), (Query(2, "time"), Query(3, "minTime"), Query(3, "maxTime")));
+        }
+
+        /// <summary>
+        /// Keeps the URI of every request and answers each with an empty JSON object.
+        /// </summary>
+        private class TRecordingHandler : HttpMessageHandler
+        {
+            internal readonly List<Uri> Uris = new List<Uri>();
+
+            protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage aRequest, CancellationToken aToken)
+            {
+                Uris.Add(aRequest.RequestUri);
+                return Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent("{}", Encoding.UTF8, "application/json") });
+            }
         }
     }
 }
