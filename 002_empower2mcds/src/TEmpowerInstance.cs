@@ -292,7 +292,7 @@ namespace empower2mcds
                     foreach (Injection inj in injections)
                     {
                         // An injection that fails for any reason, including reading its id, is
-                        // skipped silently.
+                        // skipped silently; an invalid filter pattern ends the run.
                         try
                         {
                             string sampleName, sampleSetName, vial;
@@ -320,7 +320,7 @@ namespace empower2mcds
                                 {
                                     // Filters are regular expressions matched anywhere in the
                                     // value, so "A1" also matches "A10". An invalid pattern
-                                    // throws, and the injection is skipped.
+                                    // throws.
                                     Regex r = new Regex(i, RegexOptions.Compiled);
                                     if (r.Matches(sampleSetName).Count > 0)
                                     {
@@ -374,6 +374,10 @@ namespace empower2mcds
                             {
                                 this.InjectionsIds.Add(inj.Get("InjectionId"));
                             }
+                        }
+                        catch (ArgumentException)
+                        {
+                            throw;
                         }
                         catch
                         {

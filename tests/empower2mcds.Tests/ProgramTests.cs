@@ -113,6 +113,7 @@ namespace empower2mcds.Tests
         [InlineData("-b", "-o", "{out}", "-p", "P", "-i", "1|a")]
         [InlineData("-b", "-o", "{out}", "-p", "P", "-u", "u", "-k", "bad", "-d", "SVC")]
         [InlineData("-b", "-o", "{out}", "-p", "Q", "-u", "u", "-k", "pw", "-d", "SVC")]
+        [InlineData("-b", "-o", "{out}", "-p", "P", "-u", "u", "-k", "pw", "-d", "SVC", "-n", "Alpha|[")]
         public void ErrorsEndWithMinusOne(params string[] aArgs)
         {
             Assert.Equal(-1, TestData.Run(aArgs.Select(a => a.Replace("{out}", Data.Out)).ToArray()).Item1);
