@@ -228,7 +228,8 @@ namespace empower2mcds
 
         /// <summary>
         /// Fills InjectionsIds with the ids of matching injections, sorted ascending. With no
-        /// filter at all the list stays empty and nothing is fetched.
+        /// filter at all the list stays empty and nothing is fetched; filters that match no
+        /// injection throw, since an empty list stands for the whole project.
         /// </summary>
         private void GetInjections()
         {
@@ -385,6 +386,10 @@ namespace empower2mcds
                     }
 
                     this.InjectionsIds.Sort();
+                    if (this.InjectionsIds.Count == 0)
+                    {
+                        throw new ApplicationException("No injections match the filters");
+                    }
                 }
                 else
                 {

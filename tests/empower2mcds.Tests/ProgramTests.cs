@@ -114,6 +114,7 @@ namespace empower2mcds.Tests
         [InlineData("-b", "-o", "{out}", "-p", "P", "-u", "u", "-k", "bad", "-d", "SVC")]
         [InlineData("-b", "-o", "{out}", "-p", "Q", "-u", "u", "-k", "pw", "-d", "SVC")]
         [InlineData("-b", "-o", "{out}", "-p", "P", "-u", "u", "-k", "pw", "-d", "SVC", "-n", "Alpha|[")]
+        [InlineData("-b", "-o", "{out}", "-p", "P", "-u", "u", "-k", "pw", "-d", "SVC", "-n", "Zeta")]
         public void ErrorsEndWithMinusOne(params string[] aArgs)
         {
             Assert.Equal(-1, TestData.Run(aArgs.Select(a => a.Replace("{out}", Data.Out)).ToArray()).Item1);
