@@ -48,7 +48,7 @@ namespace openlab2mcds.Tests
             var (code, _) = TServer.Run(TServer.Logon.Concat(new[] { "-b", "-p", "Demo", "-o", folder, "-e", exchange, "-l", log }).ToArray());
 
             Assert.Equal(0, code);
-            Assert.Equal(new[] { "Demo/SeqB/RawUV-1.tornero", "Demo/Single-1.tornero", "Demo/Sub/SeqA/Mix-1.tornero", "Demo/Sub/SeqA/Std-1.tornero", "Demo/Sub2/Deep/SeqC/Check-1.tornero" }, TServer.Files(folder));
+            Assert.Equal(new[] { "Demo/SeqB/RawUV-1.tornero", "Demo/Single-1.tornero", "Demo/Sub/SeqA/Mix-1.tornero", "Demo/Sub/SeqA/Std-1.tornero", "Demo/Sub2/Deep/SeqC/Check-1.tornero", "Demo/Sub2/Deep/SeqC/Check-1_2.tornero" }, TServer.Files(folder));
 
             var std = new TTorneroFile(Path.Combine(folder, "Demo", "Sub", "SeqA", "Std-1.tornero"));
             Assert.Equal(new byte[] { 4, 0, 0, 0, 0x4d, 1, 0, 0, 0x4f, 0x70, 4, 8, 2, 2, 0x20, 0x22 }, std.Header);
@@ -67,8 +67,13 @@ namespace openlab2mcds.Tests
             var single = new TTorneroFile(Path.Combine(folder, "Demo", "Single-1.tornero"));
             Assert.Equal(("Single Sample", 6), (single.SequenceName, single.Channels.Count));
 
+            // SeqC: a chromatogram and a spectra matrix with no detector; two samples with an injection Check-1 each.
+            var check = new TTorneroFile(Path.Combine(folder, "Demo", "Sub2", "Deep", "SeqC", "Check-1.tornero"));
+            Assert.Equal(new[] { "DAD1 A, Sig=254", "Imported signal" }, check.Channels.Select(c => c.Name));
+            Assert.Equal("Check sample, repeated", new TTorneroFile(Path.Combine(folder, "Demo", "Sub2", "Deep", "SeqC", "Check-1_2.tornero")).Injection["Sample.Description"]);
+
             var json = JObject.Parse(File.ReadAllText(exchange));
-            Assert.Equal(5, json["tornero_files"].Count());
+            Assert.Equal(6, json["tornero_files"].Count());
             Assert.Equal(Path.Combine(folder, "Demo").Replace('\\', '/'), (string)json["common_deepest_directory"]);
             Assert.Contains("Injection Blank-1 has no linked processing method: skipping injection.", File.ReadAllText(log));
         }

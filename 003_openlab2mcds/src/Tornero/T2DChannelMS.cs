@@ -37,7 +37,7 @@ namespace openlab2mcds.Tornero
                 {
                     // Non-MS chromatograms are skipped here. The TIC x values of each MS
                     // chromatogram are the retention times that spectra are pulled at.
-                    if (chrom.Detector.DetectorTypeDto != "Ms")
+                    if (chrom.Detector?.DetectorTypeDto != "Ms")
                     {
                         continue;
                     }

@@ -150,8 +150,8 @@ namespace openlab2mcds.Tornero
         }
 
         /// <summary>
-        /// Channel-level metadata for a UV matrix. The Detector name and channel name are read
-        /// without a null check, while the later entries use null-conditional access.
+        /// Channel-level metadata for a UV matrix. Every Detector entry uses null-conditional
+        /// access, so a matrix with no detector leaves them out.
         /// </summary>
         private static void WriteMetadata(OLSpectraMatrix aSpectraMatrix, BinaryWriter aWriter)
         {
@@ -159,8 +159,8 @@ namespace openlab2mcds.Tornero
 
             TBase.AddMetadata(ref metaData, "TORNERO.Type", "Signal", false);
             TBase.AddMetadata(ref metaData, "Description", aSpectraMatrix.Description, false);
-            TBase.AddMetadata(ref metaData, "Detector.Name", aSpectraMatrix.Detector.Name, false);
-            TBase.AddMetadata(ref metaData, "Detector.ChannelName", aSpectraMatrix.Detector.ChannelName, false);
+            TBase.AddMetadata(ref metaData, "Detector.Name", aSpectraMatrix.Detector?.Name, false);
+            TBase.AddMetadata(ref metaData, "Detector.ChannelName", aSpectraMatrix.Detector?.ChannelName, false);
             TBase.AddMetadata(ref metaData, "Detector.Type", aSpectraMatrix.Detector?.DetectorTypeDto, false);
             TBase.AddMetadata(ref metaData, "Detector.SerialNumber", aSpectraMatrix.Detector?.InstrumentModuleDto?.SerialNumber, false);
 

@@ -115,9 +115,7 @@ namespace openlab2mcds.Tornero
             TTiming aTiming = new TTiming("Chromatogram Metadata", true);
             TBase.AddMetadata(ref list, "TORNERO.Type", "Chromatogram", false);
             TBase.AddMetadata(ref list, "Description", aChromatogram.Description, false);
-            // Detector is dereferenced here without a null check, so a chromatogram with no
-            // detector throws before the later null-conditional lines run.
-            TBase.AddMetadata(ref list, "Detector.Name", aChromatogram.Detector.Name, false);
+            TBase.AddMetadata(ref list, "Detector.Name", aChromatogram.Detector?.Name, false);
             TBase.AddMetadata(ref list, "Detector.ChannelName", aChromatogram.Detector?.ChannelName, false);
             TBase.AddMetadata(ref list, "Detector.Type", aChromatogram.Detector?.DetectorTypeDto, false);
             TBase.AddMetadata(ref list, "Detector.SerialNumber", aChromatogram.Detector?.InstrumentModuleDto?.SerialNumber, false);

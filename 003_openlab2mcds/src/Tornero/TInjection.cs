@@ -89,7 +89,7 @@ namespace openlab2mcds.Tornero
                 {
                     foreach (var aSpectraMatrix in spectraList)
                     {
-                        if (aSpectraMatrix.Detector.DetectorTypeDto == "Dad")
+                        if (aSpectraMatrix.Detector?.DetectorTypeDto == "Dad")
                         {
                             TLogger.Info($"Channel {++chnStartIndex} (Dad) of {aChannelCount}");
                             T2DChannelUV.Process(chnStartIndex, aSpectraMatrix, aWriter, aInjection.Id, aLocation);
@@ -137,7 +137,7 @@ namespace openlab2mcds.Tornero
                     {
                         // MS chromatograms are counted twice: once as chromatograms, and again in
                         // msnumber for the MS spectra channels.
-                        if (aChroms[i].Detector.DetectorTypeDto.ToLower() == "ms")
+                        if (aChroms[i].Detector?.DetectorTypeDto.ToLower() == "ms")
                         {
                             msnumber++;
                         }
@@ -183,7 +183,7 @@ namespace openlab2mcds.Tornero
                 {
                     foreach (OLSpectraMatrix spectra in aMatrices)
                     {
-                        if (spectra.Detector.DetectorTypeDto == "Dad")
+                        if (spectra.Detector?.DetectorTypeDto == "Dad")
                         {
                             result++;
                         }

@@ -105,6 +105,7 @@ namespace openlab2mcds.Tornero
             // Counts names, so injections skipped below for lacking a processing method still use
             // up a progress number, e.g. "3 of 5" can be reached with only two files written.
             var totalSequences = injectionsFound.Count;
+            var usedFilePaths = new HashSet<string>();
             foreach (var sampleData in samples)
             {   //  get sample metadatat
                 var sampleMetadataList = GetSampleMetadata(sampleData);
@@ -136,6 +137,10 @@ namespace openlab2mcds.Tornero
                     //  get an output file path
                     var outputFileName = TFileSystem.GetValidFilename(Path.GetFileNameWithoutExtension(injection.Name) + ".tornero");
                     var outputFilePath = System.IO.Path.Combine(directoryName, outputFileName);
+                    // Injections of other samples that share the name get a numbered file, so none
+                    // overwrites or blocks another: Name.tornero, Name_2.tornero, ...
+                    for (int copy = 2; !usedFilePaths.Add(outputFilePath); copy++)
+                        outputFilePath = System.IO.Path.Combine(directoryName, TFileSystem.GetValidFilename($"{Path.GetFileNameWithoutExtension(injection.Name)}_{copy}.tornero"));
 
                     TLogger.Info($"Exporting injection data to '{outputFilePath}' ...");
 
