@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using openlab2mcds.Properties;
 
@@ -183,7 +182,7 @@ namespace openlab2mcds
 
 
 		[STAThread]
-		static async Task<int> Main(string[] args) 
+		static int Main(string[] args) 
 		{
 			// The literal never contains "BETA", so strBeta is always empty as the code stands.
 			string strBeta = "openlab2mcds".Contains("BETA") ? " (BETA)" : "";
@@ -248,7 +247,7 @@ namespace openlab2mcds
 			TCommandLineOptions.OptOutputCodes);			
 
 			// Parse command line
-			int taskOutput = await rootCommand.InvokeAsync(args);
+			int taskOutput = rootCommand.Invoke(args);
 			// A non-zero result from parsing or the handler is folded into -1, replacing any more
 			// specific code.
 			if (taskOutput != 0)

@@ -115,6 +115,9 @@ namespace openlab2mcds.Tests
             WindowsRegistry.UpdateKey(WindowsRegistry.cKeyOverwrite, false.ToString());
             WindowsRegistry.UpdateKey(WindowsRegistry.cKeyAutomaticallyClose, true.ToString());
             int code = int.MinValue;
+            // The thread below stands in for the process's main thread, which is STA only when the
+            // real entry point carries [STAThread].
+            Assert.NotNull(typeof(TOptions).Assembly.EntryPoint.GetCustomAttributes(typeof(STAThreadAttribute), false).SingleOrDefault());
             var main = new Thread(() => code = TServer.RunMain().Code) { IsBackground = true };
             main.SetApartmentState(ApartmentState.STA);
             main.Start();
@@ -143,6 +146,12 @@ namespace openlab2mcds.Tests
             Assert.Equal("Single-1", Call(selection, () => list.Items[0].SubItems[1].Text));
             var sub = Call(selection, () => tree.Nodes[0].Nodes[0]);
             Assert.Equal(("Sub", "SeqA", "SeqB"), Call(selection, () => (sub.Text, sub.Nodes[0].Text, tree.Nodes[0].Nodes[2].Text)));
+            // A folder whose contents fail to load (the project data is gone) leaves the tree and project list usable.
+            string data = Environment.GetEnvironmentVariable("OPENLAB_DATA");
+            Environment.SetEnvironmentVariable("OPENLAB_DATA", TServer.NewFolder());
+            selection.BeginInvoke((Action)(() => tree.SelectedNode = sub));
+            WaitFor(() => Call(selection, () => tree.Enabled && list.Items.Count == 0 && Find<ComboBox>(selection, "comboBoxCurrentProject").Enabled));
+            Environment.SetEnvironmentVariable("OPENLAB_DATA", data);
             Call(selection, () => tree.SelectedNode = sub.Nodes[0]);
             WaitFor(() => Call(selection, () => tree.Enabled && list.Items.Count == 2));
             Call(selection, () => list.Items.Cast<ListViewItem>().First(i => i.SubItems[1].Text == "Std-1").Selected = true);
@@ -164,31 +173,6 @@ namespace openlab2mcds.Tests
             Assert.Equal(batchFile.Injection, interactive.Injection);
             Assert.Equal(batchFile.Channels.Select(c => (c.Name, c.Count)), interactive.Channels.Select(c => (c.Name, c.Count)));
             Assert.Equal("True", interactive.Tornero["Interactive"]);
-        }
-
-        [Fact]
-        public void SelectionStaysUsableWhenAFolderFailsToLoad()
-        {
-            var main = new Thread(() => Application.Run(new FormSelection(new TOptions { UserTicket = "ticket" }))) { IsBackground = true };
-            main.SetApartmentState(ApartmentState.STA);
-            main.Start();
-            var selection = WaitForForm(f => f is FormSelection);
-            var tree = Find<TreeView>(selection, "treeViewDataSelection");
-            WaitFor(() => Call(selection, () => tree.Enabled && tree.Nodes.Count > 0));
-
-            // The project data is gone when the folder Sub is first selected.
-            string data = Environment.GetEnvironmentVariable("OPENLAB_DATA");
-            Environment.SetEnvironmentVariable("OPENLAB_DATA", TServer.NewFolder());
-            try
-            {
-                Call(selection, () => tree.SelectedNode = tree.Nodes[0].Nodes[0]);
-                WaitFor(() => Call(selection, () => tree.Enabled && Find<ComboBox>(selection, "comboBoxCurrentProject").Enabled));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("OPENLAB_DATA", data);
-                selection.BeginInvoke((Action)(() => selection.Close()));
-            }
         }
 
         private static T Find<T>(Form aForm, string aName) where T : Control
