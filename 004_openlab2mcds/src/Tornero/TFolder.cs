@@ -101,14 +101,16 @@ internal class TFolder
 				var prevDirMeta = aTorneroMetadata
 					.Where(x => x.Key == "Subdirectory")
 					.FirstOrDefault();
+				// Each subfolder gets its own copy of the list, with one "Subdirectory" entry.
+				var subDirMeta = aTorneroMetadata.Where(x => x.Key != "Subdirectory").ToList();
 
 				if(prevDirMeta != null)
-					TBase.AddMetadata(ref aTorneroMetadata, "Subdirectory", Path.Combine(prevDirMeta.Value, subDirResult.Name));
+					TBase.AddMetadata(ref subDirMeta, "Subdirectory", Path.Combine(prevDirMeta.Value, subDirResult.Name));
 				else
-					TBase.AddMetadata(ref aTorneroMetadata, "Subdirectory", subDirResult.Name);
+					TBase.AddMetadata(ref subDirMeta, "Subdirectory", subDirResult.Name);
 
 				// Call yourself again on the subfolder
-				var tempValue = Process(subDirResult, torneroInheritedSubdirectoryName, aOptions, aTorneroMetadata, ref aProcessedList);
+				var tempValue = Process(subDirResult, torneroInheritedSubdirectoryName, aOptions, subDirMeta, ref aProcessedList);
 
 				if (exitCode < tempValue) exitCode = tempValue;
 			}
