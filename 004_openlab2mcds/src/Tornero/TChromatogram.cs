@@ -82,9 +82,8 @@ internal class TChromatogram
 		var metadataTiming = new TTiming("Chromatogram Metadata");
 		TBase.AddMetadata(ref torneroMetadata, "TORNERO.Type", "Chromatogram");
 		TBase.AddMetadata(ref torneroMetadata, "Description", aChromatogram.Description);
-		// Only Detector.Name dereferences Detector without a null check, so a chromatogram with no
-		// detector fails here.
-		TBase.AddMetadata(ref torneroMetadata, "Detector.Name", aChromatogram.Detector.Name);
+		// A chromatogram with no detector gets null detector entries.
+		TBase.AddMetadata(ref torneroMetadata, "Detector.Name", aChromatogram.Detector?.Name);
 		TBase.AddMetadata(ref torneroMetadata, "Detector.ChannelName", aChromatogram.Detector?.ChannelName);
 		TBase.AddMetadata(ref torneroMetadata, "Detector.Type", aChromatogram.Detector?.Type.ToString());
 		TBase.AddMetadata(ref torneroMetadata, "Detector.SerialNumber", aChromatogram?.Detector?.SerialNumber);
