@@ -24,9 +24,12 @@ namespace openlab2mcds.Tornero
         /// <returns>Sucess</returns>
         internal static bool Process(int aId, int aChannelCount, string fileLocation, BinaryWriter aWriter)
         {
+            // The id and stream position after the last channel written whole.
+            int writtenId = aId;
+            long writtenPosition = aWriter.BaseStream.Position;
             // Any failure in this block, including the checks that throw below, is caught once for
-            // the whole file, so an error after some MS channels were written still adds one ERROR
-            // record after them.
+            // the whole file: a half-written channel is cut off, and the failed channel and each
+            // one after it up to aChannelCount get an ERROR record.
             try
             {
                 // The reader and the MS stream provider both depend on this open stream, so the
@@ -188,6 +191,8 @@ namespace openlab2mcds.Tornero
                         // opening block.
                         dataBlockEnd.StartStore(aWriter);
                         dataBlockEnd.EndStore(aWriter);
+                        writtenId = aId;
+                        writtenPosition = aWriter.BaseStream.Position;
                     }
 
                 }
@@ -195,30 +200,35 @@ namespace openlab2mcds.Tornero
             }
             catch (Exception err)
             {
-                // The ERROR record uses the id reached so far, so it matches the channel that
-                // failed or the last one attempted.
+                // The ERROR records take the ids after the last channel written whole, so the
+                // first one is the channel that failed.
                 TLogger.Error(err.Message);
-                // Store header indicator error
-                aWriter.Write(aId);
-                TBase.WriteString("ERROR", aWriter);
+                aWriter.Flush();
+                aWriter.BaseStream.SetLength(writtenPosition);
+                for (aId = writtenId + 1; aId <= aChannelCount; aId++)
+                {
+                    // Store header indicator error
+                    aWriter.Write(aId);
+                    TBase.WriteString("ERROR", aWriter);
 
-                // Data block begin
-                TDataBlock dataBlockBegin = new TDataBlock();
-                dataBlockBegin.StartStore(aWriter);
-                dataBlockBegin.EndStore(aWriter);
+                    // Data block begin
+                    TDataBlock dataBlockBegin = new TDataBlock();
+                    dataBlockBegin.StartStore(aWriter);
+                    dataBlockBegin.EndStore(aWriter);
 
-                // Metadata
-                aWriter.Write('\u0004');
-                // An empty list is written so that the ERROR record keeps the same layout: header,
-                // block, metadata, count.
-                List<TMetadata> metadataList = new List<TMetadata>();
+                    // Metadata
+                    aWriter.Write('\u0004');
+                    // An empty list is written so that the ERROR record keeps the same layout: header,
+                    // block, metadata, count.
+                    List<TMetadata> metadataList = new List<TMetadata>();
 
-                TBase.WriteMetadata(ref metadataList, aWriter);
-                metadataList.Clear();
+                    TBase.WriteMetadata(ref metadataList, aWriter);
+                    metadataList.Clear();
 
-                // Zero spectra ends the ERROR record; it has no closing data block, unlike a
-                // normal channel.
-                aWriter.Write((int)0);
+                    // Zero spectra ends the ERROR record; it has no closing data block, unlike a
+                    // normal channel.
+                    aWriter.Write((int)0);
+                }
                 return false;
             }
 
