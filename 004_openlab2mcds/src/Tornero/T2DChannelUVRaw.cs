@@ -51,6 +51,8 @@ namespace openlab2mcds.Tornero
         /// </summary>
         internal static bool Process(int aChannelIdx, int aChannelCount, string aInjectionPath, BinaryWriter aWriter)
         {
+            // The stream position after the last channel written whole.
+            long lWrittenPosition = aWriter.BaseStream.Position;
             try
             {
                 using (FileStream lFileStream = File.OpenRead(aInjectionPath))
@@ -187,6 +189,7 @@ namespace openlab2mcds.Tornero
                         // A closing empty data block ends each channel record.
                         lDataBlockEnd.StartStore(aWriter);
                         lDataBlockEnd.EndStore(aWriter);
+                        lWrittenPosition = aWriter.BaseStream.Position;
 
                      }
                 }
@@ -194,10 +197,13 @@ namespace openlab2mcds.Tornero
                 
             catch (Exception lException)
             {
-                // On failure, a placeholder channel named "ERROR" with empty metadata and zero
-                // points is written. It carries the current aChannelIdx, which is either the
-                // failed channel's id or the incoming id if no channel had started.
+                // On failure, a half-written channel is cut off and a placeholder channel named
+                // "ERROR" with empty metadata and zero points is written. It carries the current
+                // aChannelIdx, which is either the failed channel's id or the incoming id if no
+                // channel had started.
                 TLogger.Error(lException.Message);
+                aWriter.Flush();
+                aWriter.BaseStream.SetLength(lWrittenPosition);
 
                 //Not Data Available
                 aWriter.Write(aChannelIdx);
@@ -232,7 +238,6 @@ namespace openlab2mcds.Tornero
             TBase.AddMetadata(ref lMetadatas, "XUnit", aSpectrumData.XUnit.ToString(), true);
             TBase.AddMetadata(ref lMetadatas, "YUnit", aSpectrumData.YUnit.ToString(), true);
             TBase.AddMetadata(ref lMetadatas, "Time", aSpectrumData.Time, true);
-            TBase.AddMetadata(ref lMetadatas, "TimeUnit", aSpectrumData.TimeUnit, true);
             TBase.AddMetadata(ref lMetadatas, "TimeUnit", aSpectrumData.TimeUnit, true);
             TBase.WriteMetadata(ref lMetadatas, aWriter);
             lMetadatas.Clear();
