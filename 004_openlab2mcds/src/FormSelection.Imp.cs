@@ -131,6 +131,8 @@ namespace openlab2mcds
             {
                 try
                 {
+                    // A reload after an earlier error starts from an empty list.
+                    NodeInfo.Injections.Clear();
                     TTiming ftimer = new TTiming("New Sample " + aResultMetadata.Name, false);
                     TTiming timer = new TTiming("Get Samples @" + aResultMetadata.Name, true);
                     // The last entry from GetVersions is used. A null result reaches the catch

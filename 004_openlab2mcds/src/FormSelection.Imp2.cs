@@ -88,7 +88,6 @@ namespace openlab2mcds
             {
                 // An empty path also gives null. LoadNodeContents treats that as the results root
                 // when looking up a sequence.
-                Debug.Assert(false);
                 return null;
             }
         }

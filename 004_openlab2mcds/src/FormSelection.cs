@@ -64,7 +64,7 @@ namespace openlab2mcds
         #region Event handler
         private void FormSelection_Load(object sender, EventArgs e)
         {
-            Connection connection = new Connection(TOpenlabInstance.LocalUrl, Options.UserTicket);
+            using Connection connection = new Connection(TOpenlabInstance.LocalUrl, Options.UserTicket);
 
             // Project names are the dictionary key, so two projects with the same name make Add
             // throw.

@@ -221,7 +221,7 @@ namespace openlab2mcds
 		{
 			projectId = -1;
 
-			Connection connection = new Connection(LocalUrl, Options.UserTicket);
+			using Connection connection = new Connection(LocalUrl, Options.UserTicket);
 			foreach (ProjectInfo item in connection.Projects.GetAllProjectsInfo()) 
 			{
 				if (connection.Projects.GetProject(item.Id).Name == Options.ProjectName) 
