@@ -144,9 +144,9 @@ namespace openlab2mcds.Tornero
 
             TBase.AddMetadata(ref metadataList, "TORNERO.Type", "Signal");
             TBase.AddMetadata(ref metadataList, "Description", aSpectraMatrix.Description);
-            TBase.AddMetadata(ref metadataList, "Detector.Name", aSpectraMatrix.Detector.Name);
-            TBase.AddMetadata(ref metadataList, "Detector.ChannelName", aSpectraMatrix.Detector.ChannelName);
-            TBase.AddMetadata(ref metadataList, "Detector.Type", aSpectraMatrix.Detector.Type.ToString());
+            TBase.AddMetadata(ref metadataList, "Detector.Name", aSpectraMatrix.Detector?.Name);
+            TBase.AddMetadata(ref metadataList, "Detector.ChannelName", aSpectraMatrix.Detector?.ChannelName);
+            TBase.AddMetadata(ref metadataList, "Detector.Type", aSpectraMatrix.Detector?.Type.ToString());
             // The detector is cast to read its serial number; if it does not implement that
             // interface the cast throws InvalidCastException.
             TBase.AddMetadata(ref metadataList, "Detector.SerialNumber", ((IInstrumentModule)aSpectraMatrix.Detector)?.SerialNumber);
