@@ -115,6 +115,45 @@ namespace openlab2mcds.Tests
             Assert.Equal(("0.5", "0.25", "0.75"), (Query(2, "time"), Query(3, "minTime"), Query(3, "maxTime")));
         }
 
+        [Fact]
+        public void RawChannelFailuresLeaveWholeRecordsForEveryChannel()
+        {
+            string file = Path.Combine(TServer.NewFolder(), "Raw-1");
+            string Signal(string aId, string aSpectra) => $"{{\"TraceId\":\"{aId}\",\"ChannelName\":\"{aId}\",\"DetectorType\":\"UVVis\",\"XUnit\":\"nm\",\"YUnit\":\"mAU\",\"Spectra\":[{aSpectra}]}}";
+            string spectrum = "{\"Time\":0.5,\"XMin\":200,\"XStep\":20,\"Y\":[1.0,2.0]}", broken = "{\"Time\":1.0,\"X\":[200],\"Y\":[1.0,2.0]}";
+            byte[] ExportUV(string aSignals, ref int aIndex, bool aSucceeds)
+            {
+                File.WriteAllText(file, $"{{\"Signals\":[{aSignals}]}}");
+                var stream = new MemoryStream();
+                Assert.Equal(aSucceeds, Tornero.T2DChannelUVRaw.Process(ref aIndex, 9, file, new BinaryWriter(stream)));
+                return stream.ToArray();
+            }
+            byte[] Errors(params int[] aIds)
+            {
+                var stream = new MemoryStream();
+                var writer = new BinaryWriter(stream);
+                foreach (int id in aIds)
+                {
+                    writer.Write(id);
+                    writer.Write(5);
+                    writer.Write(Encoding.UTF8.GetBytes("ERROR"));
+                    writer.Write(new byte[] { 0, 0, 0, 0, 4, 0, 0, 0, 0, 0, 0, 0, 0 });
+                }
+                return stream.ToArray();
+            }
+
+            // B fails at its second spectrum: it and C become error records after the whole A.
+            int whole = 3, failed = 3;
+            byte[] a = ExportUV(Signal("A", spectrum), ref whole, true);
+            Assert.Equal(a.Concat(Errors(5, 6)), ExportUV(Signal("A", spectrum) + "," + Signal("B", spectrum + "," + broken) + "," + Signal("C", spectrum), ref failed, false));
+            Assert.Equal((4, 6), (whole, failed));
+
+            // An MS raw file that cannot be opened: one error record per channel still counted.
+            var ms = new MemoryStream();
+            Assert.False(Tornero.T2DChannelMSRaw.Process(2, 4, file + ".missing", new BinaryWriter(ms)));
+            Assert.Equal(Errors(3, 4), ms.ToArray());
+        }
+
         /// <summary>
         /// Keeps the URI of every request and answers each with an empty JSON object.
         /// </summary>

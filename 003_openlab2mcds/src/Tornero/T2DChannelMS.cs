@@ -18,8 +18,9 @@ namespace openlab2mcds.Tornero
     {
         /// <summary>
         /// aId is a local copy and is bumped once per MS channel, so the caller's counter does not
-        /// move. Any exception writes a single "ERROR" record and returns false, and channels that
-        /// were already written stay in the stream.
+        /// move. Any exception cuts off a half-written channel, writes an "ERROR" record for the
+        /// failed channel and each one after it up to aChannelCount, and returns false; channels
+        /// that were already written whole stay in the stream.
         /// </summary>
         internal static bool Process(int aId,
             int aChannelCount,
@@ -29,6 +30,9 @@ namespace openlab2mcds.Tornero
             string aLocation)
         {
 
+            // The index and stream position after the last channel written whole.
+            int lWrittenId = aId;
+            long lWrittenPosition = aWriter.BaseStream.Position;
             try
             {
 
@@ -216,6 +220,8 @@ namespace openlab2mcds.Tornero
                     var lEODataBlock = new TDataBlock();
                     lEODataBlock.StartStore(aWriter);
                     lEODataBlock.EndStore(aWriter);
+                    lWrittenId = aId;
+                    lWrittenPosition = aWriter.BaseStream.Position;
                 }
             }
             catch (Exception anException)
@@ -223,19 +229,24 @@ namespace openlab2mcds.Tornero
                 // The error record mirrors the normal header, followed by an empty metadata list
                 // and a spectrum count of 0.
                 TLogger.Error(anException.Message);
-                aWriter.Write(aId);
-                TBase.WriteString("ERROR", aWriter);
+                aWriter.Flush();
+                aWriter.BaseStream.SetLength(lWrittenPosition);
+                for (aId = lWrittenId + 1; aId <= aChannelCount; aId++)
+                {
+                    aWriter.Write(aId);
+                    TBase.WriteString("ERROR", aWriter);
 
-                var lChannelDataBlock = new TDataBlock();
-                lChannelDataBlock.StartStore(aWriter);
-                lChannelDataBlock.EndStore(aWriter);
+                    var lChannelDataBlock = new TDataBlock();
+                    lChannelDataBlock.StartStore(aWriter);
+                    lChannelDataBlock.EndStore(aWriter);
 
-                aWriter.Write('\u0004');
+                    aWriter.Write('\u0004');
 
-                var lMetadataList = new List<TMetadata>();
-                TBase.WriteMetadata(ref lMetadataList, aWriter);
-                lMetadataList.Clear();
-                aWriter.Write(0);
+                    var lMetadataList = new List<TMetadata>();
+                    TBase.WriteMetadata(ref lMetadataList, aWriter);
+                    lMetadataList.Clear();
+                    aWriter.Write(0);
+                }
                 return false;
             }
 

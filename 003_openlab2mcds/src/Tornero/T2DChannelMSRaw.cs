@@ -12,12 +12,16 @@ namespace openlab2mcds.Tornero
     {
         /// <summary>
         /// Writes one channel record per mass signal in the file, numbering them from aId + 1. If
-        /// anything throws, one placeholder record named "ERROR" is written instead and false is
-        /// returned, so the record count stays aligned with the channel count even when reading
+        /// anything throws, a half-written channel is cut off, a placeholder record named "ERROR"
+        /// is written for the failed channel and each one after it up to aChannelCount, and false
+        /// is returned, so the record count stays aligned with the channel count even when reading
         /// fails partway.
         /// </summary>
         internal static bool Process(int aId, int aChannelCount, string fileLocation, BinaryWriter aWriter)
         {
+            // The index and stream position after the last channel written whole.
+            int writtenId = aId;
+            long writtenPosition = aWriter.BaseStream.Position;
             try
             {
                 using (FileStream filestream = System.IO.File.OpenRead(fileLocation))
@@ -172,30 +176,37 @@ namespace openlab2mcds.Tornero
 
                         tdb4.StartStore(aWriter);
                         tdb4.EndStore(aWriter);
+                        writtenId = aId;
+                        writtenPosition = aWriter.BaseStream.Position;
                     }
                 }
             }
             catch (Exception ex)
             {
                 TLogger.Error(ex.Message);
+                aWriter.Flush();
+                aWriter.BaseStream.SetLength(writtenPosition);
 
                 // The placeholder record has the same shape as a normal one: id, name, empty
                 // block, separator byte, empty metadata, and a spectrum count of 0.
-                aWriter.Write(aId);
-                TBase.WriteString($"ERROR", aWriter);
+                for (aId = writtenId + 1; aId <= aChannelCount; aId++)
+                {
+                    aWriter.Write(aId);
+                    TBase.WriteString($"ERROR", aWriter);
 
-                var tdb2 = new TDataBlock();
+                    var tdb2 = new TDataBlock();
 
-                tdb2.StartStore(aWriter);
-                tdb2.EndStore(aWriter);
+                    tdb2.StartStore(aWriter);
+                    tdb2.EndStore(aWriter);
 
-                aWriter.Write('\u0004');
+                    aWriter.Write('\u0004');
 
-                var emptyMetadata = new List<TMetadata>();
-                TBase.WriteMetadata(ref emptyMetadata, aWriter);
-                emptyMetadata.Clear();
+                    var emptyMetadata = new List<TMetadata>();
+                    TBase.WriteMetadata(ref emptyMetadata, aWriter);
+                    emptyMetadata.Clear();
 
-                aWriter.Write(0);
+                    aWriter.Write(0);
+                }
                 return false;
             }
 

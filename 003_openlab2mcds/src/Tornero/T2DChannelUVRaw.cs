@@ -54,6 +54,10 @@ namespace openlab2mcds.Tornero
             string aInjectionPath,
             BinaryWriter aWriter)
         {
+            // The first channel of this file, and the index and stream position after the last
+            // channel written whole.
+            int lFirstIdx = aChannelIdx, lWrittenIdx = aChannelIdx;
+            long lWrittenPosition = aWriter.BaseStream.Position;
             try
             {
                 using (var dataFile = File.OpenRead(aInjectionPath))
@@ -167,28 +171,38 @@ namespace openlab2mcds.Tornero
                             var lEODataBlock = new TDataBlock();
                             lEODataBlock.StartStore(aWriter);
                             lEODataBlock.EndStore(aWriter);
+                            lWrittenIdx = aChannelIdx;
+                            lWrittenPosition = aWriter.BaseStream.Position;
                         }
                     }
                 }
             }
             catch (Exception anException)
             {
-                // The error record has the same layout as the MS path and uses the current ref
-                // index.
+                // A half-written channel is cut off. The failed channel and each UV channel after
+                // it get an error record, with the same layout as the MS path, so the record count
+                // stays that of GetUVChannelsCount.
                 TLogger.Error(anException.Message);
-                aWriter.Write(aChannelIdx);
-                TBase.WriteString("ERROR", aWriter);
+                aWriter.Flush();
+                aWriter.BaseStream.SetLength(lWrittenPosition);
+                int lLastIdx = Math.Max(lWrittenIdx + 1, lFirstIdx + GetUVChannelsCount(aInjectionPath));
+                for (aChannelIdx = lWrittenIdx + 1; aChannelIdx <= lLastIdx; aChannelIdx++)
+                {
+                    aWriter.Write(aChannelIdx);
+                    TBase.WriteString("ERROR", aWriter);
 
-                var lChannelDataBlock = new TDataBlock();
-                lChannelDataBlock.StartStore(aWriter);
-                lChannelDataBlock.EndStore(aWriter);
+                    var lChannelDataBlock = new TDataBlock();
+                    lChannelDataBlock.StartStore(aWriter);
+                    lChannelDataBlock.EndStore(aWriter);
 
-                aWriter.Write('\u0004');
+                    aWriter.Write('\u0004');
 
-                var lMetadataList = new List<TMetadata>();
-                TBase.WriteMetadata(ref lMetadataList, aWriter);
-                lMetadataList.Clear();
-                aWriter.Write(0);
+                    var lMetadataList = new List<TMetadata>();
+                    TBase.WriteMetadata(ref lMetadataList, aWriter);
+                    lMetadataList.Clear();
+                    aWriter.Write(0);
+                }
+                aChannelIdx = lLastIdx;
                 return false;
             }
 
