@@ -94,6 +94,8 @@ namespace openlab2mcds
                     SequenceList = new List<string>(aFilter.Sequences.Split('|'));
                 if (aFilter.InjectionRegexs != null)
                     InjectionRegexList = new List<string>(aFilter.InjectionRegexs.Split('|'));
+                if (aFilter.VialList != null)
+                    InjectionList = new List<string>(aFilter.VialList.Split('|'));
             }
         }
 

@@ -40,7 +40,7 @@ namespace openlab2mcds.Tornero
             }
             else if (MetadataType == 8)
             {
-                aWriter.Write((double)Convert.ChangeType((double)Value, typeof(double)));
+                aWriter.Write((double)Convert.ChangeType(Value, typeof(double)));
             }
             else
                 throw new Exception("Faltal error (Metadata)");
