@@ -187,7 +187,6 @@ namespace CaldeVel
             // This reports an unreadable period structure explicitly instead of a null reference.
             if(_scanCounts == null)
                 throw new System.IO.InvalidDataException();
-            var massSpec = _wiffFile.GetSample(sample-1).MassSpectrometerSample;
             var exp = GetExperimentByPeriod(sample, period, experiment);
             return new Experiment(exp);
         }
@@ -388,7 +387,6 @@ namespace CaldeVel
         {
             if(_scanCounts == null)
                 throw new System.IO.InvalidDataException();
-            var massSpec = _wiffFile.GetSample(sample-1).MassSpectrometerSample;
             MSExperiment exp = GetExperimentByPeriod(sample, period, experiment);
             sourceTypeTitle = exp.Details.SourceType;
         }
