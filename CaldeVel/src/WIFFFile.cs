@@ -227,8 +227,7 @@ namespace CaldeVel
             // This is an exact type check, so a subclass passed in is left unassigned.
             if(piSpectrum.GetType() == typeof(Spectrum))
             {                
-                var exp_obj = (Experiment)GetExperimentObject(sample, period, experiment);
-                piSpectrum.Assign(massSpectrum, exp_obj);
+                piSpectrum.Assign(massSpectrum, (Experiment)GetExperimentObject(sample, period, experiment));
             }
         }
 
@@ -310,9 +309,8 @@ namespace CaldeVel
             deviceType = 0;
             if(s.HasDADData)
             {
-                SampleInfo d = s.Details;
                 deviceName = "DAD detector";
-                modelName = d.DADDetectorName;
+                modelName = s.Details.DADDetectorName;
             }
         }
 
