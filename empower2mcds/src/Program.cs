@@ -3,7 +3,6 @@ using System.CommandLine;
 using System.Windows.Forms;
 
 namespace empower2mcds {
-    #region --- Program.cs ---------------------------------------------------
     /// <summary>
     /// Executable entry point and command line handling
     /// </summary>
@@ -90,5 +89,4 @@ namespace empower2mcds {
         }
         #endregion // Main
     }
-    #endregion // Program.cs
 }

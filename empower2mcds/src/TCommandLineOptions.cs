@@ -5,7 +5,6 @@ using System.CommandLine.Binding;
 using System.IO;
 
 namespace empower2mcds {
-    #region --- TCommandLineOptions.cs ---------------------------------------
     /// <summary>
     /// Store the list of command line options associated with their required parameters, default values
     /// and description.
@@ -244,5 +243,4 @@ namespace empower2mcds {
             }
         }
     }
-    #endregion // TCommandLineOptions.cs
 }

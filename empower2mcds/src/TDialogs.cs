@@ -2,7 +2,6 @@ using System.Threading;
 using System.Windows.Forms;
 
 namespace empower2mcds {
-    #region --- TDialogs.cs --------------------------------------------------
     /// <summary>
     /// File system selection dialogs (select a directory)
     /// </summary>
@@ -39,5 +38,4 @@ namespace empower2mcds {
             return directoryPath;
         }
     }
-    #endregion // TDialogs.cs
 }
