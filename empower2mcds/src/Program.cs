@@ -23,7 +23,7 @@ namespace empower2mcds {
 
             TCommandLineOptions.Setup(ref rootCommand);
             rootCommand.SetHandler(
-                (productName, test, b, c, fs, auth, filter, outputCodes) => {
+                (productName, test, batch, centroid, fileSystem, auth, filter, outputCodes) => {
                     if(productName) {
                         TCommandLineOptions.ShowProductName();
                         Environment.ExitCode = 0;
@@ -32,7 +32,7 @@ namespace empower2mcds {
                             TCommandLineOptions.ShowOutputCodes();
                             Environment.ExitCode = 0;
                         } else {
-                            MainEmpower(new TOptions(test, b, c, fs, new TOptions.OptAuthentication {
+                            MainEmpower(new TOptions(test, batch, centroid, fileSystem, new TOptions.OptAuthentication {
                                 User = auth.User,
                                 Key = Utils_Crypt.EncryptString(auth.Key),
                                 Service = auth.Service
