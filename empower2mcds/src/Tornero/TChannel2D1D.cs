@@ -92,19 +92,19 @@ namespace empower2mcds.Tornero
                             throw new System.ApplicationException("Inconsistent data");
                         }
 
-                        float intensity;
+                        float rt;
                         float[] wavelength, spectra;
                         object justTs = spectraData[0];
                         if (justTs is float)
                         {
-                            intensity = (float)justTs;
+                            rt = (float)justTs;
                             wavelength = spectraData[1] as float[];
                             if (wavelength != null)
                             {
                                 spectra = spectraData[2] as float[];
                                 if (spectra != null)
                                 {
-                                    TSpectrum.Process(i_ts+1, intensity, ref wavelength, ref spectra, ranges, aWriter);
+                                    TSpectrum.Process(i_ts+1, rt, ref wavelength, ref spectra, ranges, aWriter);
                                     // Skips the throw below, which is reached only when a type
                                     // check above fails.
                                     continue;
@@ -139,10 +139,10 @@ namespace empower2mcds.Tornero
             float[] timestamps = range[0] as float[];
             if (timestamps != null)
             {
-                float[] delays = range[1] as float[];
-                if (delays != null)
+                float[] intensities = range[1] as float[];
+                if (intensities != null)
                 {
-                    TChannel1D.Process(ref timestamps, ref delays, ranges, aWriter);
+                    TChannel1D.Process(ref timestamps, ref intensities, ranges, aWriter);
                 }
             }
         }
