@@ -33,8 +33,7 @@ namespace empower2mcds.Tornero
             {
                 if (aValue == null)
                     return;
-                float doubleValue = (float)Convert.ChangeType(aValue, typeof(float));
-                aMetadataList.Add(new TTypedMetadata<float>(aKey, doubleValue, isTraceLog));
+                aMetadataList.Add(new TTypedMetadata<float>(aKey, (float)Convert.ChangeType(aValue, typeof(float)), isTraceLog));
             }
             else
             {
