@@ -86,8 +86,8 @@ namespace empower2mcds.Tornero
         internal static void WriteMetadata(ref List<TMetadata> aMetadataList, BinaryWriter aWriter)
         {
             aWriter.Write(aMetadataList.Count);
-            foreach (TMetadata aMetadata in aMetadataList)
-                aMetadata.Write(aWriter);
+            foreach (TMetadata metadata in aMetadataList)
+                metadata.Write(aWriter);
         }
 
         /// <summary>
@@ -120,11 +120,11 @@ namespace empower2mcds.Tornero
             aWriter.Write(aXData.Length);
             if (aXData.Length == 0)
                 return;
-            byte[] aDestination = new byte[aXData.Length * aSizeof];
-            Buffer.BlockCopy(aXData, 0, aDestination, 0, aDestination.Length);
-            aWriter.Write(aDestination);
-            Buffer.BlockCopy(aYData, 0, aDestination, 0, aDestination.Length);
-            aWriter.Write(aDestination);
+            byte[] buffer = new byte[aXData.Length * aSizeof];
+            Buffer.BlockCopy(aXData, 0, buffer, 0, buffer.Length);
+            aWriter.Write(buffer);
+            Buffer.BlockCopy(aYData, 0, buffer, 0, buffer.Length);
+            aWriter.Write(buffer);
         }
     }
 }

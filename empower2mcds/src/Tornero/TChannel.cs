@@ -27,29 +27,29 @@ namespace empower2mcds.Tornero
         /// <param name="aWriter">a writer.</param>
         internal static void Process(Channel aChannel, int aId, BinaryWriter aWriter)
         {
-            string aName = aChannel.Get("Channel");
+            string name = aChannel.Get("Channel");
             int channelType = aChannel.Get("ChannelType");
             byte numType;
             if (channelType == 2)
             {
-                TLogger.Debug(string.Format("... 1D channel {0}: {1}", aId, aName));
+                TLogger.Debug(string.Format("... 1D channel {0}: {1}", aId, name));
                 numType = (byte)2;
             }
             else if (channelType == 3 || channelType == 4)
             {
-                TLogger.Debug(string.Format("2D channel ({0}): {1}", aId, aName));
+                TLogger.Debug(string.Format("2D channel ({0}): {1}", aId, name));
                 numType = (byte)6;
             }
             else
             {
-                TLogger.Warn("Skipping channel " + aName + " (unsoported type)");
+                TLogger.Warn("Skipping channel " + name + " (unsoported type)");
                 return;
             }
             aWriter.Write(aId);
-            TBase.WriteString(aName, aWriter);
-            TDataBlock aDataBlock1 = new TDataBlock();
-            aDataBlock1.StartStore(aWriter);
-            aDataBlock1.EndStore(aWriter);
+            TBase.WriteString(name, aWriter);
+            TDataBlock headerBlock = new TDataBlock();
+            headerBlock.StartStore(aWriter);
+            headerBlock.EndStore(aWriter);
             aWriter.Write(numType);
             if (channelType == 2)
             {
@@ -66,9 +66,9 @@ namespace empower2mcds.Tornero
                 TChannel.WriteMetadata(aChannel, aWriter, getCentroidData);
                 TChannel2D1D.Process(aChannel, aWriter, getCentroidData, true);
             }
-            TDataBlock aDataBlock2 = new TDataBlock();
-            aDataBlock2.StartStore(aWriter);
-            aDataBlock2.EndStore(aWriter);
+            TDataBlock closingBlock = new TDataBlock();
+            closingBlock.StartStore(aWriter);
+            closingBlock.EndStore(aWriter);
         }
 
         /// <summary>
@@ -102,21 +102,21 @@ namespace empower2mcds.Tornero
         /// <param name="aIsCentroidNum">a is centroid num.</param>
         private static void WriteMetadata(Channel aChannel, BinaryWriter aWriter, byte aIsCentroidNum = 2)
         {
-            List<TMetadata> aMetadataList = new List<TMetadata>();
-            List<string> fields1 = TSequence.GetFields();
-            List<string> fields2 = TInjection.GetFields();
-            foreach (string index in TChannel.GetFields())
+            List<TMetadata> metadata = new List<TMetadata>();
+            List<string> sequenceFields = TSequence.GetFields();
+            List<string> injectionFields = TInjection.GetFields();
+            foreach (string field in TChannel.GetFields())
             {
-                if (!fields1.Contains(index) && !fields2.Contains(index))
+                if (!sequenceFields.Contains(field) && !injectionFields.Contains(field))
                 {
-                    dynamic aValue = aChannel.Get(index);
-                    TBase.AddMetadata(ref aMetadataList, index, aValue, false);
+                    dynamic value = aChannel.Get(field);
+                    TBase.AddMetadata(ref metadata, field, value, false);
                 }
             }
             if (aIsCentroidNum == 1)
-                TBase.AddMetadata(ref aMetadataList, "TorneroCentroid", aIsCentroidNum, false);
-            TBase.WriteMetadata(ref aMetadataList, aWriter);
-            aMetadataList.Clear();
+                TBase.AddMetadata(ref metadata, "TorneroCentroid", aIsCentroidNum, false);
+            TBase.WriteMetadata(ref metadata, aWriter);
+            metadata.Clear();
         }
     }
 }
