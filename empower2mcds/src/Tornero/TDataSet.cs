@@ -24,18 +24,18 @@ namespace empower2mcds.Tornero
         internal static int Process(TProject projectTree, List<int> aInjectionIds, TOptions aOptions, List<TMetadata> aTorneroMetadata, ref List<string> aProcessedList)
         {
             TLogger.Info("Processing data set...");
-            string aPath = Path.Combine(aOptions.FolderPath, string.Join("\\", aOptions.SelectedProjectPath));
-            TFileSystem.SetupDirectory(aPath);
-            TLogger.Debug("Project directory is " + aPath);
+            string projectDirectory = Path.Combine(aOptions.FolderPath, string.Join("\\", aOptions.SelectedProjectPath));
+            TFileSystem.SetupDirectory(projectDirectory);
+            TLogger.Debug("Project directory is " + projectDirectory);
             TProject project = projectTree.Find(aOptions.SelectedProjectPath);
             if (string.IsNullOrEmpty(project.Name))
             {
                 TLogger.Error("Unable to find " + string.Join("\\", aOptions.SelectedProjectPath) + " project in the Empower database");
                 return -1;
             }
-            int aResults = project.Process(aInjectionIds, aOptions, aPath, aTorneroMetadata, ref aProcessedList);
+            int result = project.Process(aInjectionIds, aOptions, projectDirectory, aTorneroMetadata, ref aProcessedList);
             TLogger.Info("Data set has been processed successfully");
-            return aResults;
+            return result;
         }
     }
 }

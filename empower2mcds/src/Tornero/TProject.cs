@@ -28,10 +28,10 @@ namespace empower2mcds.Tornero {
             if (projectPath.Count > 0) {
                 // Reversing before filling the stack makes the first path element pop first, e.g.
                 // ["A","B"] pops "A" then "B".
-                List<string> aPathList = new List<string>(projectPath);
-                aPathList.Reverse();
-                Stack<string> pPathStack = new Stack<string>(aPathList);
-                return this.Find(pPathStack);
+                List<string> pathList = new List<string>(projectPath);
+                pathList.Reverse();
+                Stack<string> pathStack = new Stack<string>(pathList);
+                return this.Find(pathStack);
             }
 
             return new TProject();
@@ -73,12 +73,12 @@ namespace empower2mcds.Tornero {
             foreach (string projectListItem in projectList) {
                 // Split always returns at least one element, so an empty string adds a child with
                 // an empty name.
-                List<string> aPathList = new List<string>(projectListItem.Split('\\'));
-                if (aPathList.Count > 0) {
-                    List<string> pProjectPath = new List<string>();
-                    aPathList.Reverse();
-                    Stack<string> pPathStack = new Stack<string>(aPathList);
-                    this.BuildTreeStack(pPathStack, pProjectPath);
+                List<string> pathList = new List<string>(projectListItem.Split('\\'));
+                if (pathList.Count > 0) {
+                    List<string> projectPath = new List<string>();
+                    pathList.Reverse();
+                    Stack<string> pathStack = new Stack<string>(pathList);
+                    this.BuildTreeStack(pathStack, projectPath);
                 }
             }
         }
@@ -91,18 +91,18 @@ namespace empower2mcds.Tornero {
             if (aProjectStack.Count == 0)
                 return;
 
-            string aLevelName = aProjectStack.Pop();
-            aPath.Add(aLevelName);
-            bool aProjectWasFound = false;
+            string levelName = aProjectStack.Pop();
+            aPath.Add(levelName);
+            bool projectWasFound = false;
             foreach (TProject subProject in SubProjects) {
-                if (subProject.Name == aLevelName) {
-                    aProjectWasFound = true;
+                if (subProject.Name == levelName) {
+                    projectWasFound = true;
                     subProject.BuildTreeStack(aProjectStack, aPath);
                     break;
                 }
             }
-            if (aProjectWasFound == false) {
-                SubProjects.Add(new TProject(aLevelName, new List<string>(aPath)));
+            if (projectWasFound == false) {
+                SubProjects.Add(new TProject(levelName, new List<string>(aPath)));
                 // Count tracks direct children added by BuildTreeStack only; it is not the size of
                 // the whole subtree.
                 ++Count;
@@ -121,13 +121,13 @@ namespace empower2mcds.Tornero {
             aProcessedList.Add(aDirectoryPath);
             if (aInjectionIds.Count == 0) {
                 // The session is opened for this node's own full path; the root has an empty path.
-                using (TEmpowerSession aEmpower2Session = new TEmpowerSession(string.Join("\\", Path), aOptions)) {
-                    if (aEmpower2Session.IsLogged) {
-                        int aIndex = 0;
-                        InjectionViewer aInjectionViewer = new InjectionViewer {
+                using (TEmpowerSession session = new TEmpowerSession(string.Join("\\", Path), aOptions)) {
+                    if (session.IsLogged) {
+                        int index = 0;
+                        InjectionViewer injectionViewer = new InjectionViewer {
                             Criteria = mtkCriteria.mtkSearch
                         };
-                        SearchFields aSearchFields = aInjectionViewer.SearchFields;
+                        SearchFields searchFields = injectionViewer.SearchFields;
                         // InjectionId greater than -1 is meant to match every injection in the
                         // project.
                         SearchField searchField = new SearchField {
@@ -136,18 +136,18 @@ namespace empower2mcds.Tornero {
                             Name = "InjectionId",
                             Type = mtkFieldType.mtkInjection
                         };
-                        aSearchFields.Add(searchField);
-                        Injections aExportData = null;
+                        searchFields.Add(searchField);
+                        Injections injections = null;
                         // Up to three fetch attempts, one second apart, with no pause after the
                         // last; if all three fail the exception escapes and no later project in
                         // the tree is processed.
                         for (int i = 2; i >= 0; --i) {
                             try {
-                                aExportData = aInjectionViewer.Fetch();
+                                injections = injectionViewer.Fetch();
                                 break;
                             }
-                            catch (Exception aException) {
-                                TLogger.Error(aException.Message);
+                            catch (Exception exception) {
+                                TLogger.Error(exception.Message);
                                 if (i > 0) {
                                     TLogger.Warn("Trying to repeat fetch");
                                     System.Threading.Thread.Sleep(1000);
@@ -156,11 +156,11 @@ namespace empower2mcds.Tornero {
                         }
                         // Null here means every attempt threw; an empty result set is not null and
                         // simply exports nothing.
-                        if (aExportData == null) {
+                        if (injections == null) {
                             throw new Exception("Failed fetch");
                         }
-                        foreach (Injection aInjection in aExportData) {
-                            int processResult = TInjection.Process(aInjection, ++aIndex, aDirectoryPath, aTorneroMD, ref aProcessedList);
+                        foreach (Injection injection in injections) {
+                            int processResult = TInjection.Process(injection, ++index, aDirectoryPath, aTorneroMD, ref aProcessedList);
                             // The worst code wins, so a 2 from any project or injection is
                             // returned to the caller.
                             if (result < processResult)
@@ -168,67 +168,67 @@ namespace empower2mcds.Tornero {
                         }
                     }
                     else {
-                        TLogger.Error($@"Unable to process {Name} project: {aEmpower2Session.ErrorMessage}");
+                        TLogger.Error($@"Unable to process {Name} project: {session.ErrorMessage}");
                         result = 2;
                     }
                 }
                 // Subprojects are visited even when login to this project failed; each gets its
                 // own directory under this one and its own session.
                 foreach (TProject subProject in SubProjects) {
-                    string aSubProjectPath = System.IO.Path.Combine(aDirectoryPath, subProject.Name);
-                    TFileSystem.SetupDirectory(aSubProjectPath);
+                    string subProjectPath = System.IO.Path.Combine(aDirectoryPath, subProject.Name);
+                    TFileSystem.SetupDirectory(subProjectPath);
                     // Selected injection ids are never passed down: a subproject always exports
                     // all of its injections.
-                    int processResult = subProject.Process(new List<int>(), aOptions, aSubProjectPath, aTorneroMD, ref aProcessedList);
+                    int processResult = subProject.Process(new List<int>(), aOptions, subProjectPath, aTorneroMD, ref aProcessedList);
                     if (result < processResult)
                         result = processResult;
                 }
             }
             else {
-                using (TEmpowerSession aEmpower2Session = new TEmpowerSession(string.Join("\\", Path), aOptions)) {
-                    if (aEmpower2Session.IsLogged) {
-                        int aIndex = 0;
+                using (TEmpowerSession session = new TEmpowerSession(string.Join("\\", Path), aOptions)) {
+                    if (session.IsLogged) {
+                        int index = 0;
                         foreach (int injectionId in aInjectionIds) {
-                            InjectionViewer aInjectionViewer = new InjectionViewer {
+                            InjectionViewer injectionViewer = new InjectionViewer {
                                 Criteria = mtkCriteria.mtkSearch
                             };
-                            SearchFields aSearchFields = aInjectionViewer.SearchFields;
+                            SearchFields searchFields = injectionViewer.SearchFields;
                             SearchField searchField = new SearchField {
                                 Operator = mtkOperator.mtkEQ,
                                 Condition = injectionId.ToString(),
                                 Name = "InjectionId",
                                 Type = mtkFieldType.mtkInjection
                             };
-                            aSearchFields.Add(searchField);
-                            Injections aExportData = null;
+                            searchFields.Add(searchField);
+                            Injections injections = null;
                             for (int i = 2; i >= 0; --i) {
                                 try {
-                                    aExportData = aInjectionViewer.Fetch();
+                                    injections = injectionViewer.Fetch();
                                     break;
                                 }
-                                catch (Exception aException) {
-                                    TLogger.Error(aException.Message);
+                                catch (Exception exception) {
+                                    TLogger.Error(exception.Message);
                                     if (i > 0) {
                                         TLogger.Warn("Trying to repeat fetch");
                                         System.Threading.Thread.Sleep(1000);
                                     }
                                 }
                             }
-                            if (aExportData == null) {
+                            if (injections == null) {
                                 throw new Exception("Failed fetch");
                             }
                             // Only an exact single match is exported; a zero count or several
                             // results for one id are skipped silently and do not raise the result
                             // code.
-                            if (aExportData.Count == 1) {
-                                int processResult = TInjection.Process(aExportData.Item(0), ++aIndex, aDirectoryPath, aTorneroMD, ref aProcessedList);
+                            if (injections.Count == 1) {
+                                int processResult = TInjection.Process(injections.Item(0), ++index, aDirectoryPath, aTorneroMD, ref aProcessedList);
                                 if (result < processResult)
                                     result = processResult;
                             }
                         }
                     }
                     else {
-                        TLogger.Error($@"Unable to process {Name} project: {aEmpower2Session.ErrorMessage}");
+                        TLogger.Error($@"Unable to process {Name} project: {session.ErrorMessage}");
                         result = 2;
                     }
                 }
