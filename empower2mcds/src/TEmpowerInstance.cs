@@ -317,12 +317,12 @@ namespace empower2mcds
                             if (!string.IsNullOrEmpty(sampleSetName) && Options.SampleSetNameInputList.Count > 0)
                             {
                                 sampleSetOk = false;
-                                foreach (string i in Options.SampleSetNameInputList)
+                                foreach (string pattern in Options.SampleSetNameInputList)
                                 {
                                     // Filters are regular expressions matched anywhere in the
                                     // value, so "A1" also matches "A10". An invalid pattern
                                     // throws.
-                                    Regex r = new Regex(i, RegexOptions.Compiled);
+                                    Regex r = new Regex(pattern, RegexOptions.Compiled);
                                     if (r.Matches(sampleSetName).Count > 0)
                                     {
                                         sampleSetOk = true;
@@ -334,9 +334,9 @@ namespace empower2mcds
                             if (!string.IsNullOrEmpty(sampleName) && Options.SampleNameInputList.Count > 0)
                             {
                                 sampleOk = false;
-                                foreach (string i in Options.SampleNameInputList)
+                                foreach (string pattern in Options.SampleNameInputList)
                                 {
-                                    Regex r = new Regex(i, RegexOptions.Compiled);
+                                    Regex r = new Regex(pattern, RegexOptions.Compiled);
                                     if (r.Matches(sampleName).Count > 0)
                                     {
                                         sampleOk = true;
@@ -348,9 +348,9 @@ namespace empower2mcds
                             if (!string.IsNullOrEmpty(vial) && Options.VialInputList.Count > 0)
                             {
                                 vialOk = false;
-                                foreach (string i in Options.VialInputList)
+                                foreach (string pattern in Options.VialInputList)
                                 {
-                                    Regex r = new Regex(i, RegexOptions.Compiled);
+                                    Regex r = new Regex(pattern, RegexOptions.Compiled);
                                     if (r.Matches(vial).Count > 0)
                                     {
                                         vialOk = true;
