@@ -81,7 +81,7 @@ namespace empower2mcds
 
 			Interactive = !aBatch;
 			Overwrite = aFileSystem.Overwrite;
-			IsCentroidOption = aCentroid; ;
+			IsCentroidOption = aCentroid;
 			if (aFileSystem.Folder != null)
 			{
 				FolderPath = aFileSystem.Folder;
