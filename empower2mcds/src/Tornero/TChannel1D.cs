@@ -51,15 +51,15 @@ namespace empower2mcds.Tornero
         private static void WriteMetadata(dynamic aRanges, BinaryWriter aWriter)
         {
             var metadata = new List<TMetadata>();
-            float[] Ranges = aRanges as float[];
+            float[] ranges = aRanges as float[];
             // With missing or short ranges, an empty metadata list is still written, so the block
             // is present.
-            if (Ranges != null && Ranges.Length >= 6)
+            if (ranges != null && ranges.Length >= 6)
             {
-                TBase.AddMetadata(ref metadata, "StartTime", Ranges[0], true);
-                TBase.AddMetadata(ref metadata, "EndTime", Ranges[1], true);
-                TBase.AddMetadata(ref metadata, "MinResponse", Ranges[4], true);
-                TBase.AddMetadata(ref metadata, "MaxResponse", Ranges[5], true);
+                TBase.AddMetadata(ref metadata, "StartTime", ranges[0], true);
+                TBase.AddMetadata(ref metadata, "EndTime", ranges[1], true);
+                TBase.AddMetadata(ref metadata, "MinResponse", ranges[4], true);
+                TBase.AddMetadata(ref metadata, "MaxResponse", ranges[5], true);
             }
             TBase.WriteMetadata(ref metadata, aWriter);
             metadata.Clear();

@@ -26,7 +26,7 @@ namespace empower2mcds.Tornero
             int injection = 0;
             string vial = "Unknonw";
             string sample = "Unknown";
-            string SampleSetName = "";
+            string sampleSetName = "";
             // Fields read in order, so once one throws, the rest keep their defaults; injectionId
             // 0 then becomes the search condition below.
             try
@@ -35,7 +35,7 @@ namespace empower2mcds.Tornero
                 injection = aInjection.Get("Injection");
                 vial = aInjection.Get("Vial");
                 sample = aInjection.Get("SampleName");
-                SampleSetName = aInjection.Get("SampleSetName");
+                sampleSetName = aInjection.Get("SampleSetName");
             }
             catch { } // in the case of non-configured fields
 
@@ -77,14 +77,14 @@ namespace empower2mcds.Tornero
                     writer.Write(1); // Count
 
                     // Write sample set name
-                    TBase.WriteString(SampleSetName, writer);
+                    TBase.WriteString(sampleSetName, writer);
 
                     TDataBlock sampleblock = new TDataBlock();
                     sampleblock.StartStore(writer);
 
                     sampleblock.EndStore(writer);
 
-                    List<TMetadata> sampleMD = TSequence.GetMetadata(SampleSetName);
+                    List<TMetadata> sampleMD = TSequence.GetMetadata(sampleSetName);
                     TBase.WriteMetadata(ref sampleMD, writer);
 
                     // 2nd Channel Level
