@@ -103,9 +103,9 @@ namespace empower2mcds.Tornero
         {
             // Strings are logged as their UTF-8 bytes read back in the system code page, so
             // non-ASCII text appears re-encoded in the log.
-            if (aValue is string aString)
+            if (aValue is string text)
             {
-                byte[] buffer = System.Text.Encoding.UTF8.GetBytes(aString);
+                byte[] buffer = System.Text.Encoding.UTF8.GetBytes(text);
 
                 return System.Text.Encoding.Default.GetString(buffer);
             }
