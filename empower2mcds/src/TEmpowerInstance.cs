@@ -456,8 +456,7 @@ namespace empower2mcds
 
         internal static bool TestEmpower()
         {
-            var services = Services();
-            return services.Count >= 0;
+            return Services().Count >= 0;
         }
 
         private static readonly Guid uuid = new Guid("00000000-0000-0000-0000-000000000000");
