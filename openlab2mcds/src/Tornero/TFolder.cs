@@ -24,7 +24,7 @@ namespace openlab2mcds.Tornero
             bool loadAll = false;
             bool noOutputTaskFound = true;
             List<string> sequenceNames = new List<string>(aOptions.SequenceList);
-            var aApi = TOpenlabInstance.GetDAApiService();
+            var apiService = TOpenlabInstance.GetDAApiService();
 
             TLogger.Interactive("\n");
             TLogger.Info($"Processing directory '{aResultsDirectory.Name}'...");
@@ -73,27 +73,27 @@ namespace openlab2mcds.Tornero
             {
                 // Subfolders are walked only in load-all mode, never when sequences are named
                 // explicitly.
-                foreach (OLSubfolder aSubDirectory in aResultsDirectoryContents.Subfolders)
+                foreach (OLSubfolder subDirectory in aResultsDirectoryContents.Subfolders)
                 {
                     noOutputTaskFound = false;
-                    string newDirectoryPath = Path.Combine(aDirectoryPath, aSubDirectory.Name);
+                    string newDirectoryPath = Path.Combine(aDirectoryPath, subDirectory.Name);
                     TFileSystem.SetupDirectory(newDirectoryPath);
 
-                    var x = aTorneroMetadata.FirstOrDefault(m => (m.Key == "Subdirectory"));
+                    var parentSubdirectory = aTorneroMetadata.FirstOrDefault(m => (m.Key == "Subdirectory"));
                     var subMetadata = aTorneroMetadata.Where(m => m.Key != "Subdirectory").ToList();
-                    if (x != null)
+                    if (parentSubdirectory != null)
                     {
                         // Each subfolder gets its own copy of the list, with one subdirectory
                         // entry: the parent's value joined with the subfolder's name.
-                        TBase.AddMetadata(ref subMetadata, "Subdirectory", Path.Combine(x.Value, aSubDirectory.Name), false);
+                        TBase.AddMetadata(ref subMetadata, "Subdirectory", Path.Combine(parentSubdirectory.Value, subDirectory.Name), false);
                     }
                     else
                     {
-                        TBase.AddMetadata(ref subMetadata, "Subdirectory", aSubDirectory.Name, false);
+                        TBase.AddMetadata(ref subMetadata, "Subdirectory", subDirectory.Name, false);
                     }
 
-                    OLResultsDirectory newDirectory = (OLResultsDirectory)aSubDirectory;
-                    var newDirectoryContents = aApi.GetResultsFolderContentsAsync(newDirectory.Path).GetAwaiter().GetResult();
+                    OLResultsDirectory newDirectory = (OLResultsDirectory)subDirectory;
+                    var newDirectoryContents = apiService.GetResultsFolderContentsAsync(newDirectory.Path).GetAwaiter().GetResult();
                     int fileResult = TFolder.Process(newDirectory, newDirectoryContents, newDirectoryPath, aOptions, subMetadata, ref aProcessedList);
                     if (result < fileResult) result = fileResult;
                 }
