@@ -22,7 +22,7 @@ namespace openlab2mcds.Tornero
             lDataBlock.StartStore(aWriter);
             lDataBlock.EndStore(aWriter);
             WriteMetadata(aInjection, aLocation, aSampleMetadata, aWriter);
-            string aInjectionPath = Path.Combine(aLocation, aInjection.Name);
+            string injectionPath = Path.Combine(aLocation, aInjection.Name);
 
             bool hasMSraw = false;
             bool hasUVraw = false;
@@ -31,13 +31,13 @@ namespace openlab2mcds.Tornero
             List<OLInstrumentTrace> instrTraceList = null;
             List<OLSpectraMatrix> spectraList = null;
 
-            Dictionary<OLChromatogram, TChromatogram.TChromatogramData> aChromMap = new Dictionary<OLChromatogram, TChromatogram.TChromatogramData>();
+            Dictionary<OLChromatogram, TChromatogram.TChromatogramData> chromMap = new Dictionary<OLChromatogram, TChromatogram.TChromatogramData>();
 
-            int aChannelCount = GetChannelCount(aInjection, aInjectionPath, aLocation, ref chromList, ref instrTraceList, ref spectraList, ref hasMSraw, ref hasUVraw);
-            aWriter.Write(aChannelCount);
+            int channelCount = GetChannelCount(aInjection, injectionPath, aLocation, ref chromList, ref instrTraceList, ref spectraList, ref hasMSraw, ref hasUVraw);
+            aWriter.Write(channelCount);
             // A zero count is still written, so a reader sees an injection with no channels and no
             // trailing block.
-            if (aChannelCount == 0)
+            if (channelCount == 0)
             {
                 TLogger.Warn("Detected an injection with no channels");
                 return;
@@ -46,31 +46,31 @@ namespace openlab2mcds.Tornero
             TDataBlock dataBlock;
             int chnStartIndex = 0;
 
-            TTiming anExportTiming = new TTiming("Get Chromatograms", true);
-            anExportTiming.StopAndLog();
+            TTiming exportTiming = new TTiming("Get Chromatograms", true);
+            exportTiming.StopAndLog();
 
             if (chromList != null)
             {
-                foreach (var aChromatogram in chromList)
+                foreach (var chromatogram in chromList)
                 {
                     // Channel indices are 1-based and increase across chromatograms, traces, UV
                     // and MS in that order.
-                    TLogger.Info($"Channel {++chnStartIndex} (chromatogram) of {aChannelCount}");
+                    TLogger.Info($"Channel {++chnStartIndex} (chromatogram) of {channelCount}");
 
                     TTiming innerTiming = new TTiming("Chromatogram process");
-                    TChromatogram.Process(aChromatogram, chnStartIndex, aWriter, aInjection.Id, aLocation, ref aChromMap);
+                    TChromatogram.Process(chromatogram, chnStartIndex, aWriter, aInjection.Id, aLocation, ref chromMap);
                     innerTiming.StopAndLog();
                 }
             }
 
             if (instrTraceList != null)
             {
-                foreach (var aInstrumentTrace in instrTraceList)
+                foreach (var instrumentTrace in instrTraceList)
                 {
-                    TLogger.Info($"Channel {++chnStartIndex} (instrument trace) of {aChannelCount}");
+                    TLogger.Info($"Channel {++chnStartIndex} (instrument trace) of {channelCount}");
 
                     TTiming innerTiming = new TTiming("Instrument trace process");
-                    TTrace.Process(aInstrumentTrace, chnStartIndex, aWriter, aInjection.Id, aLocation);
+                    TTrace.Process(instrumentTrace, chnStartIndex, aWriter, aInjection.Id, aLocation);
                     innerTiming.StopAndLog();
                 }
             }
@@ -79,7 +79,7 @@ namespace openlab2mcds.Tornero
             // matrices with the Dad detector type count, matching GetChannelCount.
             if (hasUVraw)
             {
-                T2DChannelUVRaw.Process(ref chnStartIndex, aChannelCount, aInjectionPath, aWriter);
+                T2DChannelUVRaw.Process(ref chnStartIndex, channelCount, injectionPath, aWriter);
             }
             else
             {
@@ -87,12 +87,12 @@ namespace openlab2mcds.Tornero
 
                 if (spectraList != null)
                 {
-                    foreach (var aSpectraMatrix in spectraList)
+                    foreach (var spectraMatrix in spectraList)
                     {
-                        if (aSpectraMatrix.Detector?.DetectorTypeDto == "Dad")
+                        if (spectraMatrix.Detector?.DetectorTypeDto == "Dad")
                         {
-                            TLogger.Info($"Channel {++chnStartIndex} (Dad) of {aChannelCount}");
-                            T2DChannelUV.Process(chnStartIndex, aSpectraMatrix, aWriter, aInjection.Id, aLocation);
+                            TLogger.Info($"Channel {++chnStartIndex} (Dad) of {channelCount}");
+                            T2DChannelUV.Process(chnStartIndex, spectraMatrix, aWriter, aInjection.Id, aLocation);
                         }
                     }
                 }
@@ -101,13 +101,13 @@ namespace openlab2mcds.Tornero
 
             if (hasMSraw)
             {
-                T2DChannelMSRaw.Process(chnStartIndex, aChannelCount, aInjectionPath, aWriter);
+                T2DChannelMSRaw.Process(chnStartIndex, channelCount, injectionPath, aWriter);
             }
             else
             {
                 TTiming innerTiming = new TTiming("MS spectra process");
-                // Needs aChromMap filled by the chromatogram loop, so it must run after it.
-                T2DChannelMS.Process(chnStartIndex, aChannelCount, aChromMap, aWriter, aInjection.Id, aLocation);
+                // Needs chromMap filled by the chromatogram loop, so it must run after it.
+                T2DChannelMS.Process(chnStartIndex, channelCount, chromMap, aWriter, aInjection.Id, aLocation);
                 innerTiming.StopAndLog();
             }
 
@@ -122,14 +122,14 @@ namespace openlab2mcds.Tornero
         /// </summary>
         internal static int GetChannelCount(OLInjection aInjection, string aInjectionPath, string aLocation, ref List<OLChromatogram> aChroms, ref List<OLInstrumentTrace> aTraces, ref List<OLSpectraMatrix> aMatrices, ref bool hasMSraw, ref bool hasUVraw)
         {
-            var aApi = TOpenlabInstance.GetDAApiService();
+            var apiService = TOpenlabInstance.GetDAApiService();
 
             int numberOfChromatograms = 0;
             int numberOfInstrumentTraces = 0;
             int msnumber = 0;
             try
             {
-                aChroms = aApi.GetChromatogramsAsync(aInjection.Id, aLocation).GetAwaiter().GetResult();
+                aChroms = apiService.GetChromatogramsAsync(aInjection.Id, aLocation).GetAwaiter().GetResult();
                 if (aChroms != null)
                 {
                     numberOfChromatograms = aChroms.Count;
@@ -145,25 +145,25 @@ namespace openlab2mcds.Tornero
                 }
                 Console.WriteLine($"Found {numberOfChromatograms} Chromatograms");
             }
-            catch (Exception e3)
+            catch (Exception e)
             {
                 TLogger.Debug("No Chromatograms found");
-                TLogger.Debug(e3.Message);
+                TLogger.Debug(e.Message);
             }
 
             try
             {
-                aTraces = aApi.GetInstrumentTracesAsync(aInjection.Id, aLocation).GetAwaiter().GetResult();
+                aTraces = apiService.GetInstrumentTracesAsync(aInjection.Id, aLocation).GetAwaiter().GetResult();
                 if (aTraces != null)
                 {
                     numberOfInstrumentTraces = aTraces.Count;
                 }
                 Console.WriteLine($"Found {numberOfInstrumentTraces} Instrument Traces");
             }
-            catch (Exception e2)
+            catch (Exception e)
             {
                 TLogger.Debug("No Instrument Traces found");
-                TLogger.Debug(e2.Message);
+                TLogger.Debug(e.Message);
             }
             int result = numberOfChromatograms + numberOfInstrumentTraces;
 
@@ -178,7 +178,7 @@ namespace openlab2mcds.Tornero
                 hasUVraw = false;
                 // Matrices are fetched only when no raw UV exists, so aMatrices stays null
                 // otherwise. This call is not wrapped in a try.
-                aMatrices = aApi.GetSpectraMatricesAsync(aInjection.Id, aLocation).GetAwaiter().GetResult();
+                aMatrices = apiService.GetSpectraMatricesAsync(aInjection.Id, aLocation).GetAwaiter().GetResult();
                 if (aMatrices != null)
                 {
                     foreach (OLSpectraMatrix spectra in aMatrices)
@@ -210,15 +210,15 @@ namespace openlab2mcds.Tornero
 
             // Copies the sample metadata so that additions for this injection do not leak into the
             // caller's list.
-            foreach (TMetadata aMetadata in aSampleMetadata)
-                resultMetadata.Add(aMetadata);
+            foreach (TMetadata metadata in aSampleMetadata)
+                resultMetadata.Add(metadata);
 
             TBase.AddMetadata(ref resultMetadata, "Acquisition.Timestamp", aInjection.Acquired?.ModificationDate, false);
             TBase.AddMetadata(ref resultMetadata, "Acquisition.Username", aInjection.Acquired?.User, false);
             TBase.AddMetadata(ref resultMetadata, "Volume.Value", aInjection.Volume, false);
 
-            var aApi = TOpenlabInstance.GetDAApiService();
-            var acquisitionMethod = aApi.GetAcquisitionMethodAsync(aInjection.Id, aLocation).GetAwaiter().GetResult();
+            var apiService = TOpenlabInstance.GetDAApiService();
+            var acquisitionMethod = apiService.GetAcquisitionMethodAsync(aInjection.Id, aLocation).GetAwaiter().GetResult();
 
             if (acquisitionMethod != null)
             {
