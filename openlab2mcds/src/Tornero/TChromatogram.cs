@@ -39,35 +39,35 @@ namespace openlab2mcds.Tornero
             aWriter.Write(aId);
             TBase.WriteString(aChromatogram.Name, aWriter);
             // start data block
-            TDataBlock aDataBlock = new TDataBlock();
+            TDataBlock channelDataBlock = new TDataBlock();
             // Start followed straight by End writes an empty block, a single zero length.
-            aDataBlock.StartStore(aWriter);
-            aDataBlock.EndStore(aWriter);
+            channelDataBlock.StartStore(aWriter);
+            channelDataBlock.EndStore(aWriter);
             // data types
             aWriter.Write((char)TMCDSDataType.Types.PARAMDOUBLE);
             WriteMetadata(aChromatogram, aWriter);
-            TTiming aTiming = new TTiming("Chromatogram Data", true);
-            var aApi = TOpenlabInstance.GetDAApiService();
+            TTiming timing = new TTiming("Chromatogram Data", true);
+            var apiService = TOpenlabInstance.GetDAApiService();
             // Blocks synchronously on the async service call. Fetched after the metadata, so the
             // first metadata block is already in the stream when this call throws.
-            var aChromData = aApi.GetSignalDataAsync(aInjectionId, aChromatogram.Id, aLocation).GetAwaiter().GetResult();
+            var chromData = apiService.GetSignalDataAsync(aInjectionId, aChromatogram.Id, aLocation).GetAwaiter().GetResult();
             List<double> xvalues;
-            List<double> yvalues = aChromData.yValues;
+            List<double> yvalues = chromData.yValues;
             // count comes from the y values, and the arrays below are sized from it, so x must
             // have at least as many entries as y.
-            int count = aChromData.yValues.Count;
-            string xunit = aChromData.xUnit;
-            aTiming.StopAndLog();
+            int count = chromData.yValues.Count;
+            string xunit = chromData.xUnit;
+            timing.StopAndLog();
             TLogger.Debug($" - Chromatogram: {count} points");
-            if (aChromData.xValues == null)
+            if (chromData.xValues == null)
             {
-                double origin = aChromData.Origin;
-                double distance = aChromData.Distance;
+                double origin = chromData.Origin;
+                double distance = chromData.Distance;
                 if (yvalues?.Count > 0)
                 {
                     // With equidistant data, x is rebuilt from origin and step. For example,
                     // origin 0.5 and distance 0.1 over 4 points gives 0.5, 0.6, 0.7, 0.8.
-                    if (aChromData.IsEquidistant)
+                    if (chromData.IsEquidistant)
                     {
                         xvalues = new List<double> { origin };
                         for (int i = 1; i < yvalues.Count; i++)
@@ -79,7 +79,7 @@ namespace openlab2mcds.Tornero
                     }
                     else
                     {
-                        xvalues = aChromData.xValues;
+                        xvalues = chromData.xValues;
                     }
                 }
                 else
@@ -89,7 +89,7 @@ namespace openlab2mcds.Tornero
             }
             else
             {
-                xvalues = aChromData.xValues;
+                xvalues = chromData.xValues;
             }
             double[] xdatapoints = new double[count];
             double[] ydatapoints = new double[count];
@@ -100,39 +100,38 @@ namespace openlab2mcds.Tornero
                 xdatapoints[i] = xvalues.ElementAt(i);
                 ydatapoints[i] = yvalues.ElementAt(i);
             }
-            WriteMetadata(aChromData, aWriter);
+            WriteMetadata(chromData, aWriter);
             // The trailing 8 matches the size of a double.
             TBase.WriteBytes<double>(xdatapoints, ydatapoints, aWriter, 8);
             TDataBlock dataBlock = new TDataBlock();
             dataBlock.StartStore(aWriter);
             dataBlock.EndStore(aWriter);
-            TChromatogramData chromgramData = new TChromatogramData(xvalues, yvalues, xunit);
-            aChromMap.Add(aChromatogram, chromgramData);
+            aChromMap.Add(aChromatogram, new TChromatogramData(xvalues, yvalues, xunit));
         }
         private static void WriteMetadata(OLChromatogram aChromatogram, BinaryWriter aWriter)
         {
             List<TMetadata> list = new List<TMetadata>();
-            TTiming aTiming = new TTiming("Chromatogram Metadata", true);
+            TTiming timing = new TTiming("Chromatogram Metadata", true);
             TBase.AddMetadata(ref list, "TORNERO.Type", "Chromatogram", false);
             TBase.AddMetadata(ref list, "Description", aChromatogram.Description, false);
             TBase.AddMetadata(ref list, "Detector.Name", aChromatogram.Detector?.Name, false);
             TBase.AddMetadata(ref list, "Detector.ChannelName", aChromatogram.Detector?.ChannelName, false);
             TBase.AddMetadata(ref list, "Detector.Type", aChromatogram.Detector?.DetectorTypeDto, false);
             TBase.AddMetadata(ref list, "Detector.SerialNumber", aChromatogram.Detector?.InstrumentModuleDto?.SerialNumber, false);
-            aTiming.StopAndLog();
+            timing.StopAndLog();
             TBase.WriteMetadata(ref list, aWriter);
             list.Clear();
         }
         private static void WriteMetadata(OLSignalData aChromatogramData, BinaryWriter aWriter)
         {
             List<TMetadata> list = new List<TMetadata>();
-            TTiming aTiming = new TTiming("Chromatogram Data Metadata", true);
+            TTiming timing = new TTiming("Chromatogram Data Metadata", true);
             // The x unit is written for both label and unit, and the y label likewise.
             TBase.AddMetadata(ref list, "XAxis.Label", aChromatogramData.xUnit, false);
             TBase.AddMetadata(ref list, "XAxis.Unit", aChromatogramData.xUnit, false);
             TBase.AddMetadata(ref list, "YAxis.Label", aChromatogramData.yLabel, false);
             TBase.AddMetadata(ref list, "YAxis.Unit", aChromatogramData.yLabel, false);
-            aTiming.StopAndLog();
+            timing.StopAndLog();
             TBase.WriteMetadata(ref list, aWriter);
             list.Clear();
         }
