@@ -153,7 +153,7 @@ namespace openlab2mcds.Tornero
                     }
                     else
                     {
-                        var timer2 = new TTiming("Writing TORNERO");
+                        var writeTimer = new TTiming("Writing TORNERO");
                         //  store sequence
                         using (var writer = new BinaryWriter(File.Open(outputFilePath, FileMode.Create)))
                         {
@@ -182,36 +182,36 @@ namespace openlab2mcds.Tornero
                             TBase.WriteString(sampleOrSequenceName, writer);
 
                             //  DataBlock StartStore
-                            var dataBlockS = new TDataBlock();
-                            dataBlockS.StartStore(writer);
+                            var sequenceDataBlock = new TDataBlock();
+                            sequenceDataBlock.StartStore(writer);
 
                             //  Metadata
-                            dataBlockS.EndStore(writer);
+                            sequenceDataBlock.EndStore(writer);
                             WriteMetadata(metadataList, writer);
 
 
                             //  Injections start
                             writer.Write(1);
 
-                            var timer3 = new TTiming("Injection process");
+                            var injectionTimer = new TTiming("Injection process");
                             // The injection id is always 1 because each file holds exactly one
                             // injection.
                             TInjection.Process(injection, /*injectionId*/ 1, sampleData.Location, sampleMetadataList, writer);
-                            timer3.StopAndLog();
+                            injectionTimer.StopAndLog();
 
                             //  DataBlock EndStore
-                            var dataBlock2 = new TDataBlock();
-                            dataBlock2.StartStore(writer);
+                            var sequenceEndDataBlock = new TDataBlock();
+                            sequenceEndDataBlock.StartStore(writer);
 
                             //  Metadata
-                            dataBlock2.EndStore(writer);
+                            sequenceEndDataBlock.EndStore(writer);
 
                             //  DataBlock EndStore
-                            var dataBlock3 = new TDataBlock();
-                            dataBlock3.StartStore(writer);
+                            var fileEndDataBlock = new TDataBlock();
+                            fileEndDataBlock.StartStore(writer);
 
                             //  Metadata
-                            dataBlock3.EndStore(writer);
+                            fileEndDataBlock.EndStore(writer);
                         }
 
                         //  Add to the processed list
@@ -221,7 +221,7 @@ namespace openlab2mcds.Tornero
                         //  empty line before debugging data and in interactive mode
                         TLogger.Interactive("\n");
 
-                        timer2.StopAndLog();
+                        writeTimer.StopAndLog();
                     }
                 }
             }
@@ -311,9 +311,9 @@ namespace openlab2mcds.Tornero
             foreach (var sample in samples)
             {
                 //  get full injection list to enable correct sequential injection numbering
-                var timer2 = new TTiming("Get Injections from Sample", true);
+                var injectionsTimer = new TTiming("Get Injections from Sample", true);
                 var injections = apiService.GetSampleInjectionsAsync(sample.Id, aSequencePkg.Location).GetAwaiter().GetResult();
-                timer2.StopAndLog();
+                injectionsTimer.StopAndLog();
 
                 var bFirstFound = false;
                 foreach (var injection in injections)
@@ -362,9 +362,9 @@ namespace openlab2mcds.Tornero
                         try
                         {
                             //  get the injection list to enable correct sequential injection numbering
-                            var timer2 = new TTiming("Get Injections from Sample", true);
+                            var injectionsTimer = new TTiming("Get Injections from Sample", true);
                             var injections = apiService.GetSampleInjectionsAsync(sampleData.Id, singleSample.Location).GetAwaiter().GetResult();
-                            timer2.StopAndLog();
+                            injectionsTimer.StopAndLog();
                             var bFirstFound = false;
                             foreach (var injection in injections)
                             {   //  should the injection be processed?
@@ -421,10 +421,10 @@ namespace openlab2mcds.Tornero
             var apiService = TOpenlabInstance.GetDAApiService();
             try
             {
-                var woPrcMethod = apiService.GetProcessingMethodAsync(aInjection.Id, aPath).GetAwaiter().GetResult();
-                if (woPrcMethod != null)
+                var processingMethod = apiService.GetProcessingMethodAsync(aInjection.Id, aPath).GetAwaiter().GetResult();
+                if (processingMethod != null)
                 {
-                    TLogger.Info($"Injection {aInjection.Name} has linked processing method: {woPrcMethod.Name}");
+                    TLogger.Info($"Injection {aInjection.Name} has linked processing method: {processingMethod.Name}");
                     hasLinked = true;
                 }
                 else
