@@ -88,16 +88,16 @@ namespace openlab2mcds.Tornero
                         spectra.Add(spectrum);
                         spectraMap.Add(xValue);
                     }
-                    var asize = spectra.Count;
-                    if (asize == 0)
+                    var spectraCount = spectra.Count;
+                    if (spectraCount == 0)
                     {
                         // An empty result is treated as a failure so that spectra[0] below always
                         // exists, and the channel becomes an ERROR record.
                         throw new Exception("Spectra not found!");
                     }
-                    if (asize != spectraTics)
+                    if (spectraCount != spectraTics)
                     {
-                        TLogger.Debug(String.Format("Spectra count {0} != TIC size {1}",asize, spectraTics));
+                        TLogger.Debug(String.Format("Spectra count {0} != TIC size {1}",spectraCount, spectraTics));
                     }
                     aWriter.Write(aId);
                     TBase.WriteString(chrom.Description, aWriter);
@@ -114,15 +114,15 @@ namespace openlab2mcds.Tornero
 
                     // The count is of spectra actually found, which can be less than the TIC size,
                     // and it matches the number of entries that follow.
-                    aWriter.Write(asize);
+                    aWriter.Write(spectraCount);
 
                     TLogger.Interactive(" - Processing spectrum signals: ");
 
-                    if (asize > 0)
+                    if (spectraCount > 0)
                     {
-                        for (int lTicIndex = 0; lTicIndex < asize; lTicIndex++)
+                        for (int lTicIndex = 0; lTicIndex < spectraCount; lTicIndex++)
                         {
-                            var percent = 100 * (lTicIndex + 1) / (asize);
+                            var percent = 100 * (lTicIndex + 1) / (spectraCount);
                             if (lTicIndex % 100 == 0)
                                 TLogger.ReplaceLine(string.Format(" - Processing spectrum signals: {0,3:D}%    ", percent));
 

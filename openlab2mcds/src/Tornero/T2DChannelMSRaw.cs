@@ -105,12 +105,12 @@ namespace openlab2mcds.Tornero
                         aWriter.Write(aId);
                         TBase.WriteString(signal.ChannelName, aWriter);
 
-                        var tdb2 = new TDataBlock();
+                        var dataBlockBegin = new TDataBlock();
 
                         // An empty data block is stored here, and another after the spectra, so
                         // that every channel record has the same layout.
-                        tdb2.StartStore(aWriter);
-                        tdb2.EndStore(aWriter);
+                        dataBlockBegin.StartStore(aWriter);
+                        dataBlockBegin.EndStore(aWriter);
 
                         // Written as a char, which BinaryWriter encodes as a single byte with its
                         // default UTF-8 encoding.
@@ -172,10 +172,10 @@ namespace openlab2mcds.Tornero
                             TLogger.ReplaceLine($"");
                         }
 
-                        var tdb4 = new TDataBlock();
+                        var dataBlockEnd = new TDataBlock();
 
-                        tdb4.StartStore(aWriter);
-                        tdb4.EndStore(aWriter);
+                        dataBlockEnd.StartStore(aWriter);
+                        dataBlockEnd.EndStore(aWriter);
                         writtenId = aId;
                         writtenPosition = aWriter.BaseStream.Position;
                     }
@@ -194,10 +194,10 @@ namespace openlab2mcds.Tornero
                     aWriter.Write(aId);
                     TBase.WriteString($"ERROR", aWriter);
 
-                    var tdb2 = new TDataBlock();
+                    var dataBlockBegin = new TDataBlock();
 
-                    tdb2.StartStore(aWriter);
-                    tdb2.EndStore(aWriter);
+                    dataBlockBegin.StartStore(aWriter);
+                    dataBlockBegin.EndStore(aWriter);
 
                     aWriter.Write('\u0004');
 

@@ -16,31 +16,31 @@ namespace openlab2mcds.Tornero
             aWriter.Write(aId);
             TBase.WriteString(aSpectraMatrix.Name, aWriter);
 
-            TDataBlock tdb2 = new TDataBlock();
+            TDataBlock dataBlockBegin = new TDataBlock();
 
-            tdb2.StartStore(aWriter);
-            tdb2.EndStore(aWriter);
+            dataBlockBegin.StartStore(aWriter);
+            dataBlockBegin.EndStore(aWriter);
 
 
             aWriter.Write('\u0004');
 
             WriteMetadata(aSpectraMatrix, aWriter);
 
-            int specta = aSpectraMatrix.Spectra.Count;
+            int spectraCount = aSpectraMatrix.Spectra.Count;
 
-            aWriter.Write(specta);
+            aWriter.Write(spectraCount);
 
-            TLogger.Info($" - Spectra size: {specta}");
+            TLogger.Info($" - Spectra size: {spectraCount}");
 
             TLogger.Interactive(" - Processing: ");
 
             TApiService svc = TOpenlabInstance.GetDAApiService();
 
-            if (specta > 0)
+            if (spectraCount > 0)
             {
-                for (int iy = 0; iy < specta; iy++)
+                for (int iy = 0; iy < spectraCount; iy++)
                 {
-                    int percent = (100 * (iy + 1) / specta);
+                    int percent = (100 * (iy + 1) / spectraCount);
                     // The progress line is refreshed only every 100 spectra, because each spectrum
                     // needs its own blocking service call.
                     if (iy % 100 == 0)
@@ -126,10 +126,10 @@ namespace openlab2mcds.Tornero
                 TLogger.ReplaceLine($"");
             }
 
-            TDataBlock tdb4 = new TDataBlock();
+            TDataBlock dataBlockEnd = new TDataBlock();
 
-            tdb4.StartStore(aWriter);
-            tdb4.EndStore(aWriter);
+            dataBlockEnd.StartStore(aWriter);
+            dataBlockEnd.EndStore(aWriter);
 
             return true;
         }

@@ -104,29 +104,29 @@ namespace openlab2mcds.Tornero
                                     // spectrum.
                                     TLogger.ReplaceLine(string.Format(" - Processing: {0,3:D}%    ", percent));
 
-                                    var spectra = spectraData.Data.ElementAt(lTicIndex);
+                                    var spectrum = spectraData.Data.ElementAt(lTicIndex);
 
                                     aWriter.Write(lTicIndex + 1);
-                                    WriteMetadata(spectra, aWriter);
+                                    WriteMetadata(spectrum, aWriter);
 
                                     // The time is written before the null check, so an entry with
                                     // no data still has a time followed by a 0 count.
-                                    aWriter.Write((double)spectra.Time);
+                                    aWriter.Write((double)spectrum.Time);
 
 
-                                    if (spectra.Data is null)
+                                    if (spectrum.Data is null)
                                     {
                                         aWriter.Write(0);
                                         continue;
                                     }
 
 
-                                    var yValues = spectra.Data.YValues;
+                                    var yValues = spectrum.Data.YValues;
                                     double[] xValues;
 
                                     if (yValues.Length > 0)
                                     {
-                                        if (spectra.Data is EquidistantData equidistanData)
+                                        if (spectrum.Data is EquidistantData equidistanData)
                                         {
                                             xValues = new double[yValues.Length];
                                             xValues[0] = equidistanData.XMin;
@@ -140,7 +140,7 @@ namespace openlab2mcds.Tornero
                                         }
                                         else
                                         {
-                                            xValues = spectra.Data.XValues;
+                                            xValues = spectrum.Data.XValues;
                                         }
                                     }
                                     else
