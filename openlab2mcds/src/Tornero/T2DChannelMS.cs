@@ -61,7 +61,7 @@ namespace openlab2mcds.Tornero
                     // One extraction is made per chromatogram x point. Each call blocks on the
                     // async service, so a 3000-point TIC means 3000 round trips before anything is
                     // written.
-                    var spectraTics = (int)(lChromData.XData.Count);
+                    var spectraTics = lChromData.XData.Count;
                     var timeUnit = lChromData.XUnit;
                     TLogger.Info(string.Format(" - Spectra size: {0}", spectraTics));
                     TLogger.Interactive(" - Processing Extaction of Spectra: ");

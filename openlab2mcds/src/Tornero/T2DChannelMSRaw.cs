@@ -83,10 +83,10 @@ namespace openlab2mcds.Tornero
                             {
                                 extrationParams.Add(new SpectrumExtractionParameters
                                 {
-                                    MaxExtractionTime = (double)xValue,
-                                    MinExtractionTime = (double)xValue,
+                                    MaxExtractionTime = xValue,
+                                    MinExtractionTime = xValue,
                                     TimeUnit = TimeUnit.Minutes,
-                                    ForegroundTimeRanges = new List<TimeRange>() { new TimeRange { BeginTime = (double)xValue, EndTime = (double)xValue } }
+                                    ForegroundTimeRanges = new List<TimeRange>() { new TimeRange { BeginTime = xValue, EndTime = xValue } }
                                 });
                             }
                         }

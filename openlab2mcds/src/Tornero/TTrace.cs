@@ -26,7 +26,7 @@ namespace openlab2mcds.Tornero
             lChannelDataBlock.StartStore(aWriter);
             lChannelDataBlock.EndStore(aWriter);
 
-            aWriter.Write('\u0002');
+            aWriter.Write((char)TMCDSDataType.Types.PARAMDOUBLE);
 
             WriteMetadata(aTrace, aWriter);
 
@@ -39,7 +39,7 @@ namespace openlab2mcds.Tornero
 
             // The point count comes from the y values. The loop below reads that many x values as
             // well.
-            var lLength = (int)(lValues.Count);
+            var lLength = lValues.Count;
             var xUnit = signalData.xUnit;
 
             lDataTiming.StopAndLog();
