@@ -90,8 +90,7 @@ namespace openlab2mcds
                                 return default;
                             }
 
-                            var result = apiResponse.Payload;
-                            return result;
+                            return apiResponse.Payload;
                         }
                         catch (Exception ex)
                         {
@@ -107,8 +106,7 @@ namespace openlab2mcds
                             // id. The finished job's payload is serialized back to text and read
                             // as T directly, without the envelope used for 200.
                             var apiResponse = JsonConvert.DeserializeObject<ApiAccept>(responseBody);
-                            var jobId = apiResponse.Id;
-                            var job = await PollForStatusAsync(jobId);
+                            var job = await PollForStatusAsync(apiResponse.Id);
 
                             if (job.Payload is null)
                             {
@@ -118,8 +116,7 @@ namespace openlab2mcds
 
                             // The payload is turned back into JSON text and parsed as T, so T must
                             // match the job's payload shape rather than the 200 envelope.
-                            var result = JsonConvert.DeserializeObject<T>(job.Payload.ToString());
-                            return result;
+                            return JsonConvert.DeserializeObject<T>(job.Payload.ToString());
                         }
                         catch (Exception ex)
                         {
@@ -183,8 +180,7 @@ namespace openlab2mcds
                                 return new List<T>();
                             }
 
-                            var result = apiResponse?.Payload;
-                            return result;
+                            return apiResponse.Payload;
                         }
                         catch (Exception ex)
                         {
@@ -200,8 +196,7 @@ namespace openlab2mcds
                         try
                         {
                             var apiResponse = JsonConvert.DeserializeObject<ApiAccept>(responseBody);
-                            var jobId = apiResponse.Id;
-                            var job = await PollForStatusAsync(jobId);
+                            var job = await PollForStatusAsync(apiResponse.Id);
 
                             if (job.Payload is null)
                             {
@@ -211,8 +206,7 @@ namespace openlab2mcds
 
                             // The list is parsed straight from the job payload with no envelope
                             // around it.
-                            var result = JsonConvert.DeserializeObject<List<T>>(job.Payload.ToString());
-                            return result;
+                            return JsonConvert.DeserializeObject<List<T>>(job.Payload.ToString());
                         }
                         catch (Exception ex)
                         {
@@ -314,8 +308,7 @@ namespace openlab2mcds
 
             // The project list is deserialized directly into OLProjects, not through the Payload
             // envelope used by HandleResponseSingle.
-            var projects = JsonConvert.DeserializeObject<OLProjects>(responseBodySuccess);
-            return projects;
+            return JsonConvert.DeserializeObject<OLProjects>(responseBodySuccess);
         }
 
         //Async
@@ -339,8 +332,7 @@ namespace openlab2mcds
             }
 
             // Same flow as GetProjects, without blocking the calling thread.
-            var projects = JsonConvert.DeserializeObject<OLProjects>(responseBodySuccess);
-            return projects;
+            return JsonConvert.DeserializeObject<OLProjects>(responseBodySuccess);
         }
         public async Task<string> GetVersionAsync()
         {
@@ -387,8 +379,7 @@ namespace openlab2mcds
 
             // Directory responses are deserialized straight into the model type. They get neither
             // the Payload envelope nor the 202 job handling that HandleResponseSingle provides.
-            var result = JsonConvert.DeserializeObject<OLResultsDirectory>(responseBody);
-            return result;
+            return JsonConvert.DeserializeObject<OLResultsDirectory>(responseBody);
         }
         public async Task<OLResultsFolderContents> GetResultsFolderContentsAsync(string aPath)
         {
@@ -409,8 +400,7 @@ namespace openlab2mcds
                 throw new HttpRequestException($"{response.StatusCode} Unknown error occurred");
             }
 
-            var result = JsonConvert.DeserializeObject<OLResultsFolderContents>(responseBody);
-            return result;
+            return JsonConvert.DeserializeObject<OLResultsFolderContents>(responseBody);
         }
 
 
@@ -462,8 +452,7 @@ namespace openlab2mcds
 
             // Like the results directory, this reads the body directly, so a 202 body would be
             // read as the directory type.
-            var result = JsonConvert.DeserializeObject<OLProcessingMethodDirectory>(responseBody);
-            return result;
+            return JsonConvert.DeserializeObject<OLProcessingMethodDirectory>(responseBody);
         }
         public async Task<OLProcessingMethodDirectoryContents> GetProcessingMethodDirectoryContentsAsync(string aPath)
         {
@@ -484,8 +473,7 @@ namespace openlab2mcds
                 throw new HttpRequestException($"{response.StatusCode} Unknown error occurred");
             }
 
-            var result = JsonConvert.DeserializeObject<OLProcessingMethodDirectoryContents>(responseBody);
-            return result;
+            return JsonConvert.DeserializeObject<OLProcessingMethodDirectoryContents>(responseBody);
         }
 
         // GetSamples
@@ -650,9 +638,7 @@ namespace openlab2mcds
             if (response.IsSuccessStatusCode)
             {
                 var responseBody = await response.Content.ReadAsStringAsync();
-                var jobStatus = JsonConvert.DeserializeObject<OLJob>(responseBody);
-
-                return jobStatus;
+                return JsonConvert.DeserializeObject<OLJob>(responseBody);
             }
 
             return null;

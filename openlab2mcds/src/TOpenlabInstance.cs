@@ -312,8 +312,7 @@ namespace openlab2mcds
                     
                     // The login response is a JSON string literal, so the surrounding quotes are
                     // stripped to get the raw ticket.
-                    var userTicket = response.Trim(new[] { '\"' });
-                    Options.UserTicket = userTicket;
+                    Options.UserTicket = response.Trim(new[] { '\"' });
                     apiServiceDA.SetupClient(Options.UserTicket);
                 }
                 catch (Agilent.OpenLab.SharedServices.Security.UserAuthenticationException e)
