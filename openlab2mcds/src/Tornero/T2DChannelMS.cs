@@ -57,7 +57,7 @@ namespace openlab2mcds.Tornero
 
                     var service = TOpenlabInstance.GetDAApiService();
                     var spectra = new List<OLExtractedSpectrum>();
-                    var spectraMap = new List<double>();
+                    var spectraTimes = new List<double>();
                     // One extraction is made per chromatogram x point. Each call blocks on the
                     // async service, so a 3000-point TIC means 3000 round trips before anything is
                     // written.
@@ -81,12 +81,12 @@ namespace openlab2mcds.Tornero
                         var spectrum = service.ExtractSpectrumAsync(aInjectionId, chrom.Id, aLocation, xValue, xValue, timeUnit).GetAwaiter().GetResult();
                         if (spectrum == null)
                         {
-                            // Times with no spectrum are dropped, and spectra and spectraMap stay
+                            // Times with no spectrum are dropped, and spectra and spectraTimes stay
                             // index-aligned because they are only added to together.
                             continue;
                         }
                         spectra.Add(spectrum);
-                        spectraMap.Add(xValue);
+                        spectraTimes.Add(xValue);
                     }
                     var spectraCount = spectra.Count;
                     if (spectraCount == 0)
@@ -127,7 +127,7 @@ namespace openlab2mcds.Tornero
                                 TLogger.ReplaceLine(string.Format(" - Processing spectrum signals: {0,3:D}%    ", percent));
 
                             var spectrum = spectra[lTicIndex];
-                            var time = spectraMap[lTicIndex];
+                            var time = spectraTimes[lTicIndex];
                             var name = spectrum.Name;
                             var spectrumTime = spectrum.Time;
                             var spectrumId = spectrum.Id;

@@ -101,10 +101,10 @@ namespace openlab2mcds.Tornero
             var seqTimer = new TTiming("Sequence Core");
 
             //  write all injections in given sequence
-            var processedSequence = 0;
+            var processedInjections = 0;
             // Counts names, so injections skipped below for lacking a processing method still use
             // up a progress number, e.g. "3 of 5" can be reached with only two files written.
-            var totalSequences = injectionsFound.Count;
+            var totalInjections = injectionsFound.Count;
             var usedFilePaths = new HashSet<string>();
             foreach (var sampleData in samples)
             {   //  get sample metadatat
@@ -124,8 +124,8 @@ namespace openlab2mcds.Tornero
                     if (!injectionsFound.Contains(injection.Name))
                         continue;
 
-                    ++processedSequence;
-                    TLogger.Info($"Processing injection '{injection.Name}' ({processedSequence} of {totalSequences})");
+                    ++processedInjections;
+                    TLogger.Info($"Processing injection '{injection.Name}' ({processedInjections} of {totalInjections})");
 
                     // skip injections without linked processing method
                     if (!HasLinkedProcessingMethod(injection, sampleData.Location))
