@@ -42,7 +42,7 @@ namespace openlab2mcds
             string value = aDefault;
             try
             {
-                var software = Registry.CurrentUser.OpenSubKey(@cKeyElraLix);
+                var software = Registry.CurrentUser.OpenSubKey(cKeyElraLix);
                 if (software != null)
                 {
                     try
