@@ -13,7 +13,6 @@ namespace openlab2mcds
 {
     public partial class FormSelection
     {
-        #region Original
         /// <summary>
         /// Runs on a worker thread. The whole folder tree is built, but only the root's single
         /// samples are loaded. Sequences are only listed, and their injections load on selection.
@@ -406,7 +405,6 @@ namespace openlab2mcds
                 throw new ApplicationException("Unexpected behavior");
             }
         }
-        #endregion
 
         #region MULTI_THREAD
         /// <summary>
