@@ -94,7 +94,7 @@ namespace openlab2mcds
             /// The order must match the list view columns. Export reads index 1 as the data file
             /// name.
             /// </summary>
-            internal string[] GetInjectionArray8()
+            internal string[] GetInjectionArray()
             {
                 return new[]
                 {
@@ -120,11 +120,11 @@ namespace openlab2mcds
 
             internal UiSequence(IResultMetadata aResultMetadata)
             {
-                string tmpName = aResultMetadata.Name;
+                string fullName = aResultMetadata.Name;
                 // Name is the shown text. NodeInfo keeps the full name, which GetNodeInfo and
                 // LoadNodeContents look up.
-                Name = tmpName.EndsWith(".rslt") ? tmpName.Remove(tmpName.LastIndexOf('.')) : tmpName;
-                NodeInfo = new UiNodeInfo(NodeType.Sequence, tmpName);
+                Name = fullName.EndsWith(".rslt") ? fullName.Remove(fullName.LastIndexOf('.')) : fullName;
+                NodeInfo = new UiNodeInfo(NodeType.Sequence, fullName);
             }
 
             internal void GetInjections(IResultMetadata aResultMetadata)
@@ -133,7 +133,7 @@ namespace openlab2mcds
                 {
                     // A reload after an earlier error starts from an empty list.
                     NodeInfo.Injections.Clear();
-                    TTiming ftimer = new TTiming("New Sample " + aResultMetadata.Name, false);
+                    TTiming totalTimer = new TTiming("New Sample " + aResultMetadata.Name, false);
                     TTiming timer = new TTiming("Get Samples @" + aResultMetadata.Name, true);
                     // The last entry from GetVersions is used. A null result reaches the catch
                     // below; IsUpdated then stays false, so the next selection loads again.
@@ -155,7 +155,7 @@ namespace openlab2mcds
                     }
                     // Set only after every sample has been added.
                     NodeInfo.IsUpdated = true;
-                    ftimer.Stop();
+                    totalTimer.Stop();
                 }
                 catch (Exception ex)
                 {
@@ -210,7 +210,7 @@ namespace openlab2mcds
             {
                 try
                 {
-                    TTiming ftimer = new TTiming("New Single Sample " + aSingleSample.Name, false);
+                    TTiming totalTimer = new TTiming("New Single Sample " + aSingleSample.Name, false);
                     TTiming timer = new TTiming("Get Samples @" + aSingleSample.Name, true);
                     IResultVersion resultVersion = aSingleSample?.GetVersions()?.Last();
                     IReadOnlyCollection<ISample> samples = resultVersion?.GetResult()?.GetSamples();
@@ -218,9 +218,9 @@ namespace openlab2mcds
 
                     foreach (ISample sample in samples)
                     {
-                        TTiming gtimer = new TTiming("Get Injections @" + aSingleSample.Name, true);
+                        TTiming injectionsTimer = new TTiming("Get Injections @" + aSingleSample.Name, true);
                         IReadOnlyCollection<IInjection> injections = sample.GetInjections();
-                        gtimer.Stop();
+                        injectionsTimer.Stop();
 
                         int number = 0;
                         foreach (IInjection injection in injections)
@@ -230,7 +230,7 @@ namespace openlab2mcds
                         // Set inside the loop, so it stays false when there are no samples.
                         NodeInfo.IsUpdated = true;
                     }
-                    ftimer.Stop();
+                    totalTimer.Stop();
                 }
                 catch (Exception ex)
                 {

@@ -24,11 +24,11 @@ namespace openlab2mcds
             #region Projects
             try
             {
-                TTiming ftimer = new TTiming("Open project " + aName, true);
+                TTiming openTimer = new TTiming("Open project " + aName, true);
                 IProject project = Project.Open(new Uri(TOpenlabInstance.LocalUrl), Options.UserTicket, selectedProjectId);
-                ftimer.Stop();
+                openTimer.Stop();
 
-                TTiming timer3 = new TTiming("Folder " + aName, false);
+                TTiming folderTimer = new TTiming("Folder " + aName, false);
 
                 TTiming timer = new TTiming("Get Contents " + aName, true);
                 IDirectoryContents<IResultMetadata> resultsDir = project.GetResultsDirectory()?.GetContents();
@@ -48,7 +48,7 @@ namespace openlab2mcds
                     projectFolder.NewFolder(folder);
                 }
 
-                timer3.Stop();
+                folderTimer.Stop();
             }
             catch (Exception ex)
             {
@@ -128,7 +128,7 @@ namespace openlab2mcds
         /// </summary>
         private void LoadDirectoryInfo(ref UiFolder aFolder, IDirectory<IResultMetadata> aSubDirectory)
         {
-            TTiming timer3 = new TTiming("Folder " + aSubDirectory.Name, false);
+            TTiming folderTimer = new TTiming("Folder " + aSubDirectory.Name, false);
 
             TTiming timer = new TTiming("Get Contents " + aSubDirectory.Name, true);
             IDirectoryContents<IResultMetadata> dirContents = aSubDirectory.GetContents();
@@ -144,7 +144,7 @@ namespace openlab2mcds
                 aFolder.NewFolder(folder);
             }
 
-            timer3.Stop();
+            folderTimer.Stop();
         }
 
         private void LoadFolderSequences(ref UiFolder aFolder, IEnumerable<IResultMetadata> aResultMetadataList)
@@ -195,8 +195,8 @@ namespace openlab2mcds
             }
             foreach (var sequence in aFolder.Sequences)
             {
-                // CColorSequence comes from UpdateViews and is grey in Folder mode.
-                node.Nodes.Add(new TreeNode(sequence.Value.Name, 1, 1) { ForeColor = CColorSequence, Tag = sequence.Value.NodeInfo });
+                // SequenceColor comes from UpdateViews and is grey in Folder mode.
+                node.Nodes.Add(new TreeNode(sequence.Value.Name, 1, 1) { ForeColor = SequenceColor, Tag = sequence.Value.NodeInfo });
             }
 
             return node;
@@ -232,10 +232,10 @@ namespace openlab2mcds
             {
                 try
                 {
-                    TTiming ftimer = new TTiming("Open project " + SelectedProject, true);
+                    TTiming openTimer = new TTiming("Open project " + SelectedProject, true);
                     // The project is opened again on each call.
                     IProject project = Project.Open(new Uri(TOpenlabInstance.LocalUrl), Options.UserTicket, selectedProjectId);
-                    ftimer.Stop();
+                    openTimer.Stop();
 
                     IDirectory<IResultMetadata> dir = GetDirectory(project, aFolderPath);
 
@@ -313,7 +313,7 @@ namespace openlab2mcds
 
             foreach (var injection in nodeInfo.Injections)
             {
-                listViewInjections.Items.Add(new ListViewItem(injection.GetInjectionArray8()));
+                listViewInjections.Items.Add(new ListViewItem(injection.GetInjectionArray()));
             }
             // The header texts are added as a temporary last row so that content-based resizing
             // also fits the headers. The row is removed right after.
@@ -381,21 +381,21 @@ namespace openlab2mcds
             if (comboBoxType.SelectedIndex == 0)        // Folder
             {
                 // The sequence colour takes effect only on nodes built later by GetTreeNodeFolder.
-                CColorSequence = Color.LightGray;
+                SequenceColor = Color.LightGray;
                 listViewInjections.ForeColor = Color.LightGray;
                 listViewInjections.HideSelection = true;
                 listViewInjections.MultiSelect = false;
             }
             else if (comboBoxType.SelectedIndex == 1)   // Sequences
             {
-                CColorSequence = Color.Black;
+                SequenceColor = Color.Black;
                 listViewInjections.ForeColor = Color.LightGray;
                 listViewInjections.HideSelection = true;
                 listViewInjections.MultiSelect = false;
             }
             else if (comboBoxType.SelectedIndex == 2)   // Injections
             {
-                CColorSequence = Color.Black;
+                SequenceColor = Color.Black;
                 listViewInjections.ForeColor = treeViewDataSelection.ForeColor;
                 listViewInjections.HideSelection = false;
                 listViewInjections.MultiSelect = true;

@@ -24,7 +24,7 @@ namespace openlab2mcds
 
         private string SelectedProject { get; set; }
 
-        private Color CColorSequence = Color.Black;
+        private Color SequenceColor = Color.Black;
 
         internal string DirectoryPath { get; private set; }
         #endregion
@@ -88,7 +88,7 @@ namespace openlab2mcds
             UpdateViews();
 
             // The list is cleared because UpdateViews changes its colours and selection mode. The
-            // tree is rebuilt so sequence nodes get the new CColorSequence.
+            // tree is rebuilt so sequence nodes get the new SequenceColor.
             listViewInjections.Items.Clear();
 
             FillTreeViewDataSelection();
