@@ -29,8 +29,8 @@ namespace openlab2mcds
 
         // Dependencies
         internal static readonly string dllAgilentOpenLabCommunication 					= @"OpenLab Services\Common\Agilent.OpenLab.Communication.dll";
-        internal static readonly string dllAgilentOpenLabFrameworkFrameworkDataAccessCoreTypes 	= @"OpenLab Acquisition\Agilent.OpenLab.Framework.DataAccess.CoreTypes.dll";
-        internal static readonly string dllAgilentOpenLabFrameworkFrameworkDiagnostic 			= @"OpenLab Acquisition\Agilent.OpenLab.Framework.Diagnostics.dll";
+        internal static readonly string dllAgilentOpenLabFrameworkDataAccessCoreTypes 	= @"OpenLab Acquisition\Agilent.OpenLab.Framework.DataAccess.CoreTypes.dll";
+        internal static readonly string dllAgilentOpenLabFrameworkDiagnostics 			= @"OpenLab Acquisition\Agilent.OpenLab.Framework.Diagnostics.dll";
         internal static readonly string dllAgilentOpenLabInformation 							= @"OpenLab Services\Common\Agilent.OpenLab.Information.dll";
         internal static readonly string dllAgilentOpenLabRawData 								= @"OpenLab Acquisition\Agilent.OpenLab.RawData.dll";
 
@@ -57,7 +57,7 @@ namespace openlab2mcds
         /// </summary>
         internal static List<string> dependenciesOpenLabAcquisition = new List<string>
 		{
-            dllAgilentOpenLabFrameworkFrameworkDiagnostic,
+            dllAgilentOpenLabFrameworkDiagnostics,
             dllAgilentOpenLabRawData,
             dllBaseCommon,
             dllBaseDataAccess,
@@ -75,8 +75,8 @@ namespace openlab2mcds
         /// </summary>
         internal static List<string> dllOpenLab = new List<string>
 		{
-            dllAgilentOpenLabFrameworkFrameworkDataAccessCoreTypes,
-            dllAgilentOpenLabFrameworkFrameworkDiagnostic,
+            dllAgilentOpenLabFrameworkDataAccessCoreTypes,
+            dllAgilentOpenLabFrameworkDiagnostics,
             dllAgilentOpenLabRawData,
 
             dllBaseCommon,
@@ -129,10 +129,10 @@ namespace openlab2mcds
             // that could also match them. For example, "CoreTypes" would also be caught by a
             // looser test placed earlier.
             if (args.Name.StartsWith("Agilent.OpenLab.Framework.DataAccess.CoreTypes"))
-                assemblyPath = Path.Combine(agilentPath, dllAgilentOpenLabFrameworkFrameworkDataAccessCoreTypes);
+                assemblyPath = Path.Combine(agilentPath, dllAgilentOpenLabFrameworkDataAccessCoreTypes);
 
             else if (args.Name.StartsWith("Agilent.OpenLab.Framework.Diagnostics"))
-                assemblyPath = Path.Combine(agilentPath, dllAgilentOpenLabFrameworkFrameworkDiagnostic);
+                assemblyPath = Path.Combine(agilentPath, dllAgilentOpenLabFrameworkDiagnostics);
 
             else if (args.Name.StartsWith("Agilent.OpenLab.RawData"))
                 assemblyPath = Path.Combine(agilentPath, dllAgilentOpenLabRawData);
@@ -195,8 +195,8 @@ namespace openlab2mcds
 			rootCommand.SetHandler((
 									bool productName, 
 									bool test, 
-									bool b, 
-									TOptions.OptFileSystem fs, 
+									bool batch, 
+									TOptions.OptFileSystem fileSystem, 
 									TOptions.OptAuthentication auth,
 									TOptions.OptOpenlabFilter filter,
                                     bool outputCodes) =>  
@@ -216,8 +216,8 @@ namespace openlab2mcds
 				else
 				{
 					// Encode the key before starting processing
-					TOptions aOptions = new TOptions(
-						test, b, fs, 
+					TOptions options = new TOptions(
+						test, batch, fileSystem, 
 						new TOptions.OptAuthentication() 
 						{
 							User = auth.User, 
@@ -225,7 +225,7 @@ namespace openlab2mcds
 						},
 						filter);
 					// MainOpenlab sets Environment.ExitCode itself; this handler returns nothing.
-					MainOpenlab(aOptions);
+					MainOpenlab(options);
                 }
 			},
 			TCommandLineOptions.OptProductName, 
