@@ -29,16 +29,16 @@ namespace openlab2mcds {
                 (from x in aProcessedList where x.EndsWith(".tornero") select GetQuotedText(x.Replace("\\", "/"))).ToList()));
             sw.Write("],");
             sw.Write(GetQuotedText("directories") + ":[");
-            List<string> lHostList = new();
+            List<string> lDirectories = new();
             foreach (var x in (from x in aProcessedList where !x.EndsWith(".tornero") select x).ToList()) {
                 // Folds each directory path into the shared leading segments, e.g. a\b\c and a\b\d
                 // give a/b.
                 lCommonDirectory = GetCommonDeepestDirectory(lCommonDirectory,
                     x.Split('\\', '/').ToList(), lFirst);
                 lFirst = false;
-                lHostList.Add(x.Replace("\\", "/"));
+                lDirectories.Add(x.Replace("\\", "/"));
             }
-            sw.Write(string.Join(",", (from x in lHostList select GetQuotedText(x)).ToList()));
+            sw.Write(string.Join(",", (from x in lDirectories select GetQuotedText(x)).ToList()));
             sw.Write("],");
             sw.Write(GetQuotedText("common_deepest_directory") + ":" + GetQuotedText(string.Join("/", lCommonDirectory)));
             sw.Write("}");

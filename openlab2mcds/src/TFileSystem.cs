@@ -49,8 +49,7 @@ namespace openlab2mcds {
         internal static string GetValidFilename(string aText) {
             string lInvalidChars = new string(Path.GetInvalidFileNameChars()) + new string(Path.GetInvalidPathChars());
             Regex lRegex = new Regex($"[{Regex.Escape(lInvalidChars)}]");
-            var lResult = lRegex.Replace(aText, "_");
-            return lResult;
+            return lRegex.Replace(aText, "_");
         }
     }
 }
