@@ -69,8 +69,8 @@ namespace openlab2mcds.Tornero
         // double branch above.
         if (aValue == null)
           return;
-        double vd = (double) Convert.ChangeType(aValue, typeof(double));
-        aMetadataList.Add(new TTypedMetadata<double>(aKey, vd, isTraceLog));
+        aMetadataList.Add(new TTypedMetadata<double>(aKey,
+          (double)Convert.ChangeType(aValue, typeof(double)), isTraceLog));
       }
       else
       {
@@ -88,9 +88,8 @@ namespace openlab2mcds.Tornero
 
     internal static void WriteHeader(BinaryWriter aWriter)
     {
-      aWriter.Write((int)4);
-      var v = new byte[12] { 0x4d, 1, 0, 0, 0x4f, 0x70, 4, 8, 2, 2, 0x20, 0x22 }; 
-      aWriter.Write(v);
+      aWriter.Write(4);
+      aWriter.Write(new byte[12] { 0x4d, 1, 0, 0, 0x4f, 0x70, 4, 8, 2, 2, 0x20, 0x22 });
     }
 
     internal static void WriteMetadata(ref List<TMetadata> aMetadataList, BinaryWriter aWriter)
