@@ -157,7 +157,7 @@ namespace openlab2mcds.Tornero
                                 aWriter.Write(TICRetentionTimes[i]);
                                 // Data block begin
                                 if (extractedSignalDataContainers.ElementAt(i).SignalData.Data == null)
-                                    aWriter.Write((int)0);
+                                    aWriter.Write(0);
                                 else
                                 {
                                     var X = extractedSignalDataContainers.ElementAt(i).SignalData.Data.XValues;
@@ -227,7 +227,7 @@ namespace openlab2mcds.Tornero
 
                     // Zero spectra ends the ERROR record; it has no closing data block, unlike a
                     // normal channel.
-                    aWriter.Write((int)0);
+                    aWriter.Write(0);
                 }
                 return false;
             }

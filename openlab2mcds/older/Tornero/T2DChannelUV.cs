@@ -67,7 +67,7 @@ namespace openlab2mcds.Tornero
                     aWriter.Write(spectrum.Time);
                     // An empty spectrum writes only a zero point count and no X or Y data.
                     if (spectrumData.DataPoints.Count <= 0)
-                        aWriter.Write((int)0);
+                        aWriter.Write(0);
                     else
                     {
                         var X = new double[spectrumData.DataPoints.Count];
