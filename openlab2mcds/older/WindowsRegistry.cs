@@ -36,11 +36,11 @@ namespace openlab2mcds
             if (!IsValidKey(key))
                 return;
 
-            var aSK = Registry.CurrentUser.CreateSubKey(cKeyElraLix);
-            var aAK = aSK.CreateSubKey(cKeyApp);
-            aAK.SetValue(key, value, RegistryValueKind.String);
-            aAK.Close();
-            aSK.Close();
+            var software = Registry.CurrentUser.CreateSubKey(cKeyElraLix);
+            var app = software.CreateSubKey(cKeyApp);
+            app.SetValue(key, value, RegistryValueKind.String);
+            app.Close();
+            software.Close();
         }
 
         /// <summary>
@@ -54,27 +54,27 @@ namespace openlab2mcds
             var result = aDefault;
             try
             {
-                var aSK = Registry.CurrentUser.OpenSubKey(cKeyElraLix);
-                if (aSK != null)
+                var software = Registry.CurrentUser.OpenSubKey(cKeyElraLix);
+                if (software != null)
                 {
 
                     try
                     {
-                        var aAK = aSK.OpenSubKey(cKeyApp);
+                        var app = software.OpenSubKey(cKeyApp);
 
-                        if (aAK != null)
+                        if (app != null)
                         {
 
                             try
                             {
                                 // If aDefault is null and the value is absent, ToString throws
                                 // here, and result stays aDefault.
-                                result = aAK.GetValue(key, aDefault).ToString();
+                                result = app.GetValue(key, aDefault).ToString();
                             }
                             catch
                             {
                             }
-                            aAK.Close();
+                            app.Close();
                         }
 
 
@@ -82,7 +82,7 @@ namespace openlab2mcds
                     catch
                     {
                     }
-                    aSK.Close();
+                    software.Close();
                 }
             }
             catch
