@@ -240,19 +240,19 @@ namespace openlab2mcds
 		/// </summary>
 		private List<TMetadata> GetTorneroOpenlabMetadata() 
 		{
-			List<TMetadata> rc = new List<TMetadata>();
+			List<TMetadata> metadata = new List<TMetadata>();
 
-			TBase.AddMetadata(ref rc, "UTCDateTime", DateTime.UtcNow.ToString(), false);
-			TBase.AddMetadata(ref rc, "Username", Options.UserName, false);
-			TBase.AddMetadata(ref rc, "OutputDirectory", Options.BaseDirectoryPath, false);
-			TBase.AddMetadata(ref rc, "Project", Options.ProjectName, false);
-			TBase.AddMetadata(ref rc, "Folder", string.Join("/", Options.FolderPath), false);
-			TBase.AddMetadata(ref rc, "Sequence", string.Join("|", Options.SequenceList), false);
-			TBase.AddMetadata(ref rc, "Injections", string.Join("|", Options.InjectionList), false);
-            TBase.AddMetadata(ref rc, "InjectionsRegex", string.Join("|", Options.InjectionRegexList), false);
-            TBase.AddMetadata(ref rc, "Interactive", TOptions.Interactive, false);
+			TBase.AddMetadata(ref metadata, "UTCDateTime", DateTime.UtcNow.ToString(), false);
+			TBase.AddMetadata(ref metadata, "Username", Options.UserName, false);
+			TBase.AddMetadata(ref metadata, "OutputDirectory", Options.BaseDirectoryPath, false);
+			TBase.AddMetadata(ref metadata, "Project", Options.ProjectName, false);
+			TBase.AddMetadata(ref metadata, "Folder", string.Join("/", Options.FolderPath), false);
+			TBase.AddMetadata(ref metadata, "Sequence", string.Join("|", Options.SequenceList), false);
+			TBase.AddMetadata(ref metadata, "Injections", string.Join("|", Options.InjectionList), false);
+            TBase.AddMetadata(ref metadata, "InjectionsRegex", string.Join("|", Options.InjectionRegexList), false);
+            TBase.AddMetadata(ref metadata, "Interactive", TOptions.Interactive, false);
 
-			return rc;
+			return metadata;
 		}
 
         /// <summary>

@@ -63,11 +63,11 @@ internal class TChromatogram
 		TBase.WriteBytes(xArray, yArray, aWriter, 8);
 
 		// DataBlock
-		var dataBlock2 = new TDataBlock();
+		var dataBlockEnd = new TDataBlock();
 		// A second empty block closes the record, giving a 4-byte zero length.
-		dataBlock2.StartStore(aWriter);
+		dataBlockEnd.StartStore(aWriter);
 
-		dataBlock2.EndStore(aWriter);
+		dataBlockEnd.EndStore(aWriter);
 	}
 
 	#region Protected

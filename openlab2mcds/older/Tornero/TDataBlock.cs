@@ -46,17 +46,17 @@ internal class TDataBlock
 		// Get the write position to calculate data block length...
 		EndPos = aWriter.Seek(0, SeekOrigin.Current);
 
-		// Reposition write position, 4 = size of length (icardinal.Length)
-		var arLength = (int)(EndPos - StartPos);
-		// Step back over the payload and the placeholder; for 10 payload bytes, arLength is 14.
-		aWriter.Seek(-arLength, SeekOrigin.Current);
+		// Reposition write position, 4 = size of the length prefix
+		var blockLength = (int)(EndPos - StartPos);
+		// Step back over the payload and the placeholder; for 10 payload bytes, blockLength is 14.
+		aWriter.Seek(-blockLength, SeekOrigin.Current);
 
 		// Write length of Array
-		var icardinalLength = arLength - 4;
+		var payloadLength = blockLength - 4;
 		// The stored length counts the payload only, excluding its own 4 bytes, e.g. 14 - 4 = 10.
-		aWriter.Write(icardinalLength);
+		aWriter.Write(payloadLength);
 
 		// Jump forward past the payload so the writer ends where it was before EndStore.
-		aWriter.Seek(icardinalLength, SeekOrigin.Current);
+		aWriter.Seek(payloadLength, SeekOrigin.Current);
 	}
 }

@@ -22,7 +22,7 @@ internal class TFolder
 		List<TMetadata> aTorneroMetadata, ref List<string> aProcessedList)
 	{
 		var exitCode = (int)ExitCode.ExitSuccess;
-		var noValidStructures = false;
+		var loadAll = false;
 		var noSequences = true;
 
 		// If no sequences were specified, implicitly the whole directory is taken as the sequence batch.
@@ -36,7 +36,7 @@ internal class TFolder
 		// are also walked.
 		if (workingInput.Count == 0)
 		{
-			noValidStructures = true;
+			loadAll = true;
 			var sirsltExists = false;
 			foreach (var item in items)
             {
@@ -72,18 +72,18 @@ internal class TFolder
 				var timer = new TTiming("Sequence process", false);
 
 				// Process each sequence
-				var tempValue = TSequence.Process(items, currentSequence, 1, aOptions,
+				var sequenceExitCode = TSequence.Process(items, currentSequence, 1, aOptions,
 					aDirectoryPath, aTorneroMetadata, ref aProcessedList);
 
 				// The highest exit code across all sequences is kept.
-				if (exitCode < tempValue) exitCode = tempValue;
+				if (exitCode < sequenceExitCode) exitCode = sequenceExitCode;
 
 				timer.StopAndLog();
 			}
 		}
 
 		// Recursively process subfolders (only when no sequences were specified)...
-		if (noValidStructures)
+		if (loadAll)
 		{
 			foreach (var subDirResult in aResultsDirectory?.GetContents()?.Subdirectories)
 			{
@@ -110,9 +110,9 @@ internal class TFolder
 					TBase.AddMetadata(ref subDirMeta, "Subdirectory", subDirResult.Name);
 
 				// Call yourself again on the subfolder
-				var tempValue = Process(subDirResult, torneroInheritedSubdirectoryName, aOptions, subDirMeta, ref aProcessedList);
+				var subDirExitCode = Process(subDirResult, torneroInheritedSubdirectoryName, aOptions, subDirMeta, ref aProcessedList);
 
-				if (exitCode < tempValue) exitCode = tempValue;
+				if (exitCode < subDirExitCode) exitCode = subDirExitCode;
 			}
 		}
 
