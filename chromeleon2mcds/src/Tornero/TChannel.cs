@@ -27,13 +27,13 @@ namespace chromeleon2mcds.Tornero {
                 TBase.WriteString(aSignal.Name, aWriter);
 
                 // Skips data block
-                TDataBlock lSkip_00 = new TDataBlock();
+                TDataBlock lSkipBegin = new TDataBlock();
                 {
                     // Ending the block straight after starting it leaves an empty block, which is
                     // just a 4-byte size field of zero. The reader still expects this placeholder
                     // to be there.
-                    lSkip_00.StartStore(aWriter);
-                    lSkip_00.EndStore(aWriter);
+                    lSkipBegin.StartStore(aWriter);
+                    lSkipBegin.EndStore(aWriter);
                 }
 
                 // Channel main tag
@@ -49,10 +49,10 @@ namespace chromeleon2mcds.Tornero {
                 TChannel1D.Process(aSignal, aWriter);
 
                 // Skip data block
-                TDataBlock lSkip_01 = new TDataBlock();
+                TDataBlock lSkipEnd = new TDataBlock();
                 {
-                    lSkip_01.StartStore(aWriter);
-                    lSkip_01.EndStore(aWriter);
+                    lSkipEnd.StartStore(aWriter);
+                    lSkipEnd.EndStore(aWriter);
                 }
 
             } catch (Exception e) {
@@ -79,10 +79,10 @@ namespace chromeleon2mcds.Tornero {
                 TBase.WriteString(aSpectra.Name, aWriter);
 
                 // Skips data block
-                TDataBlock lSkip_00 = new TDataBlock();
+                TDataBlock lSkipBegin = new TDataBlock();
                 {
-                    lSkip_00.StartStore(aWriter);
-                    lSkip_00.EndStore(aWriter);
+                    lSkipBegin.StartStore(aWriter);
+                    lSkipBegin.EndStore(aWriter);
                 }
 
                 // Channel main tag
@@ -96,10 +96,10 @@ namespace chromeleon2mcds.Tornero {
                 TChannel2D.Process(aSpectra, aWriter);
 
                 // Skip data block
-                TDataBlock hSkip_01 = new TDataBlock();
+                TDataBlock lSkipEnd = new TDataBlock();
                 {
-                    hSkip_01.StartStore(aWriter);
-                    hSkip_01.EndStore(aWriter);
+                    lSkipEnd.StartStore(aWriter);
+                    lSkipEnd.EndStore(aWriter);
                 }
             } catch (Exception e) {
                 throw new ApplicationException("Error processing spectral channel " + aSpectra.Name + ": " + e.Message);
@@ -122,10 +122,10 @@ namespace chromeleon2mcds.Tornero {
                 TBase.WriteString(aMass.Name, aWriter);
 
                 // Skips data block
-                TDataBlock lSkip_00 = new TDataBlock();
+                TDataBlock lSkipBegin = new TDataBlock();
                 {
-                    lSkip_00.StartStore(aWriter);
-                    lSkip_00.EndStore(aWriter);
+                    lSkipBegin.StartStore(aWriter);
+                    lSkipBegin.EndStore(aWriter);
                 }
 
                 // Channel main tag
@@ -140,10 +140,10 @@ namespace chromeleon2mcds.Tornero {
                 TChannel2D.Process(aMass, aWriter);
 
                 // Skip data block
-                TDataBlock lSkip_01 = new TDataBlock();
+                TDataBlock lSkipEnd = new TDataBlock();
                 {
-                    lSkip_01.StartStore(aWriter);
-                    lSkip_01.EndStore(aWriter);
+                    lSkipEnd.StartStore(aWriter);
+                    lSkipEnd.EndStore(aWriter);
                 }
             } catch (Exception e) {
                 throw new ApplicationException("Error processing mass channel " + aMass.Name + ": " + e.Message);
