@@ -55,10 +55,10 @@ namespace chromeleon2mcds.Tornero {
                 TBase.WriteHeader(lWriter);
 
                 // Skip
-                TDataBlock lSkip_00 = new TDataBlock();
+                TDataBlock lSkipBlock = new TDataBlock();
                 {
-                    lSkip_00.StartStore(lWriter);
-                    lSkip_00.EndStore(lWriter);
+                    lSkipBlock.StartStore(lWriter);
+                    lSkipBlock.EndStore(lWriter);
                 }
 
                 // Generic metadata
@@ -74,11 +74,11 @@ namespace chromeleon2mcds.Tornero {
                 TBase.WriteString(aSequenceName, lWriter);
 
                 // Save a reserved data block
-                TDataBlock lSequenceMD_1 = new TDataBlock();
+                TDataBlock lSequenceMD = new TDataBlock();
                 {
                     // Reserved block to store sequence MD
-                    lSequenceMD_1.StartStore(lWriter);
-                    lSequenceMD_1.EndStore(lWriter);
+                    lSequenceMD.StartStore(lWriter);
+                    lSequenceMD.EndStore(lWriter);
                 }
 
                 // TORNERO MD
@@ -94,11 +94,11 @@ namespace chromeleon2mcds.Tornero {
                 TBase.WriteString(aInjection.Name, lWriter);
 
                 // Save a reserved data block
-                TDataBlock lTORNERO_Headers_1 = new TDataBlock();
+                TDataBlock lTorneroHeaders = new TDataBlock();
                 {
                     // Reserved block to store injection MD and channel list
-                    lTORNERO_Headers_1.StartStore(lWriter);
-                    lTORNERO_Headers_1.EndStore(lWriter);
+                    lTorneroHeaders.StartStore(lWriter);
+                    lTorneroHeaders.EndStore(lWriter);
                 }
 
                 // Injection metadata
@@ -111,26 +111,26 @@ namespace chromeleon2mcds.Tornero {
                 ProcessChannels(aInjection, lChannelCount, lWriter);
 
                 // Jump beyond channel metadata data block, if any data is to be written
-                TDataBlock hChannelMD = new TDataBlock();
+                TDataBlock lChannelMD = new TDataBlock();
                 {
                     // The last three empty blocks are placeholders that are always written, even
                     // when there is no data to put in them.
-                    hChannelMD.StartStore(lWriter);
-                    hChannelMD.EndStore(lWriter);
+                    lChannelMD.StartStore(lWriter);
+                    lChannelMD.EndStore(lWriter);
                 }
 
                 // Save a reserved data block to store tracks packs
-                TDataBlock hTrackPack = new TDataBlock();
+                TDataBlock lTrackPack = new TDataBlock();
                 {
-                    hTrackPack.StartStore(lWriter);
-                    hTrackPack.EndStore(lWriter);
+                    lTrackPack.StartStore(lWriter);
+                    lTrackPack.EndStore(lWriter);
                 }
 
                 // Save a reserved data block to store track MD
-                TDataBlock hTrackMD = new TDataBlock();
+                TDataBlock lTrackMD = new TDataBlock();
                 {
-                    hTrackMD.StartStore(lWriter);
-                    hTrackMD.EndStore(lWriter);
+                    lTrackMD.StartStore(lWriter);
+                    lTrackMD.EndStore(lWriter);
                 }
             }
 
