@@ -34,10 +34,10 @@ namespace chromeleon2mcds.Tornero {
             }
 
             // TORNERO filename
-            string aFile = TFileSystem.GetValidFilename(Path.GetFileNameWithoutExtension(Path.GetFileName(aInjection.Url.LocalPath)) + "_" + aInjection.Name + ".tornero");
+            string lFile = TFileSystem.GetValidFilename(Path.GetFileNameWithoutExtension(Path.GetFileName(aInjection.Url.LocalPath)) + "_" + aInjection.Name + ".tornero");
 
             // TORNERO full path
-            string lPath = Path.Combine(aDirectory, aFile);
+            string lPath = Path.Combine(aDirectory, lFile);
 
             TLogger.Info("Exporting injection data to '" + lPath + "' ...");
 
