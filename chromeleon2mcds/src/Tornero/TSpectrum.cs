@@ -8,7 +8,7 @@ using Thermo.Chromeleon.Sdk.Interfaces.RawData;
 namespace chromeleon2mcds.Tornero {
     class TSpectrum {
         internal static void Process(int aId, ISpectrum aSpec, BinaryWriter aWriter) {
-            TTiming lPMethodTiming = new TTiming("Spectrum");
+            TTiming lMethodTiming = new TTiming("Spectrum");
 
             TLogger.Trace(string.Format("... Spectrum ({0})", aId));
 
@@ -48,7 +48,7 @@ namespace chromeleon2mcds.Tornero {
             }
             WriteData(aId, lRT, ref lX, ref lY, aWriter);
 
-            lPMethodTiming.StopAndLog();
+            lMethodTiming.StopAndLog();
         }
 
         internal static void Process(int aId, IMassSpectrum aSpec, BinaryWriter aWriter) {
@@ -69,18 +69,18 @@ namespace chromeleon2mcds.Tornero {
             TBase.WriteMetadata(ref lMetadata, aWriter);
             lMetadata.Clear();
 
-            double aRT = aSpec.RetentionTime;
+            double lRT = aSpec.RetentionTime;
             int lPoints = aSpec.DataPoints.Count;
-            double[] aX = new double[lPoints];
-            double[] aY = new double[lPoints];
+            double[] lX = new double[lPoints];
+            double[] lY = new double[lPoints];
 
             int i = 0;
             foreach (IDataPoint lPoint in aSpec.DataPoints) {
-                aX[i] = lPoint.X;
-                aY[i] = lPoint.Y;
+                lX[i] = lPoint.X;
+                lY[i] = lPoint.Y;
                 ++i;
             }
-            WriteData(aId, aRT, ref aX, ref aY, aWriter);
+            WriteData(aId, lRT, ref lX, ref lY, aWriter);
         }
 
         /// <summary>
@@ -97,15 +97,15 @@ namespace chromeleon2mcds.Tornero {
         /// <param name="aRt"></param>
         /// <param name="aX"></param>
         /// <param name="aY"></param>
-        /// <param name="lWriter"></param>
-        static void WriteData(int aId, double aRt, ref double[] aX, ref double[] aY, BinaryWriter lWriter) {
+        /// <param name="aWriter"></param>
+        static void WriteData(int aId, double aRt, ref double[] aX, ref double[] aY, BinaryWriter aWriter) {
             TLogger.Trace(string.Format(" @RT={0}, {1} points", aRt, aX.Length));
 
             // RT
-            lWriter.Write(aRt);
+            aWriter.Write(aRt);
 
             // X and Y data blocks
-            TBase.WriteBytes(aX, aY, lWriter, sizeof(double));
+            TBase.WriteBytes(aX, aY, aWriter, sizeof(double));
         }
     }
 }
