@@ -48,13 +48,13 @@ namespace chromeleon2mcds
           // List of Chromeleon directories and the deepest common path
           lStreamWriter.Write(GetQuotedText("directories") + ":[");
           List<string> lDirectories = new List<string>();
-          foreach (string tElement in aProcessedList.Where(x => !x.EndsWith(".tornero")).ToList()) 
+          foreach (string lDirectory in aProcessedList.Where(x => !x.EndsWith(".tornero")).ToList()) 
           {
             // The common prefix is computed on '\' or '/' segments before they are joined with '/'. With
             // no directories it stays empty and the field is "".
-            lCommonDeepestDirectory = GetCommonDeepestDirectory(lCommonDeepestDirectory, tElement.Split('\\', '/').ToList(), lIsVirgin);
+            lCommonDeepestDirectory = GetCommonDeepestDirectory(lCommonDeepestDirectory, lDirectory.Split('\\', '/').ToList(), lIsVirgin);
             lIsVirgin = false;
-            lDirectories.Add(tElement.Replace("\\", "/"));
+            lDirectories.Add(lDirectory.Replace("\\", "/"));
           }
           lStreamWriter.Write(string.Join(",", lDirectories.Select(x => GetQuotedText(x)).ToList()));
           lStreamWriter.Write("],");
@@ -84,13 +84,13 @@ namespace chromeleon2mcds
       
       List<string> lCommon = new List<string>();
       // E.g. [a,b,c] and [a,b,d] give [a,b]; [a,b] and [x] give [].
-      for (int bIndex = 0; bIndex < aCommon.Count && bIndex < aList.Count; bIndex++)
+      for (int lIndex = 0; lIndex < aCommon.Count && lIndex < aList.Count; lIndex++)
       {
-        if (aCommon.ElementAt(bIndex) != aList.ElementAt(bIndex))
+        if (aCommon.ElementAt(lIndex) != aList.ElementAt(lIndex))
         {
           break;
         }
-        lCommon.Add(aCommon.ElementAt(bIndex));
+        lCommon.Add(aCommon.ElementAt(lIndex));
       }
 
       return lCommon;
