@@ -74,9 +74,9 @@ namespace chromeleon2mcds
       // The invalid path characters are a subset of the invalid file name characters, so the join
       // only repeats entries. Escaping keeps ']' and '\' literal inside the character class.
       string lIllegalList = new string(Path.GetInvalidFileNameChars()) + new string(Path.GetInvalidPathChars());
-      Regex lReregex = new Regex(string.Format("[{0}]", Regex.Escape(lIllegalList)));
+      Regex lRegex = new Regex(string.Format("[{0}]", Regex.Escape(lIllegalList)));
       // Each illegal character becomes '_', e.g. "a/b:c" gives "a_b_c".
-      return lReregex.Replace(aText, "_");
+      return lRegex.Replace(aText, "_");
     }
   }
 }
