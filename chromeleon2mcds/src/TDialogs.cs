@@ -13,7 +13,7 @@ namespace chromeleon2mcds
 		public static string GetDirectory(string aDirectoryPath)
 		{
 			string wDirectoryPath = aDirectoryPath;
-			Thread t = new Thread((ThreadStart)(() =>
+			Thread t = new Thread(() =>
 			{
 				using (FolderBrowserDialog dialog = new FolderBrowserDialog())
 				{
@@ -31,7 +31,7 @@ namespace chromeleon2mcds
 						wDirectoryPath = dialog.SelectedPath;
 					}
 				}
-			}));
+			});
 			t.SetApartmentState(ApartmentState.STA);
 			t.Start();
 			t.Join();

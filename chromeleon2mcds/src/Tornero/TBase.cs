@@ -78,7 +78,7 @@ namespace chromeleon2mcds.Tornero
 
         internal static void WriteNoMetadata(BinaryWriter aWriter)
         {
-            aWriter.Write((int)0);
+            aWriter.Write(0);
         }
 
         internal static void WriteString(String aString, BinaryWriter aWriter)
@@ -86,7 +86,7 @@ namespace chromeleon2mcds.Tornero
             byte[] lb = Encoding.UTF8.GetBytes(aString);
             // The length is the UTF-8 byte count, not the character count, so non-ASCII text stays
             // readable.
-            aWriter.Write((int)lb.Length);
+            aWriter.Write(lb.Length);
             aWriter.Write(lb);
         }
 

@@ -33,11 +33,11 @@ namespace chromeleon2mcds.Tornero
                 // Process children
                 if (lChild is IFolder)
                 {
-                    lExitCodeSource = (int)Process((IFolder)lChild, aOptions, lFolderDirectoryPath, aTorneroMetadata, ref aProcessedList);
+                    lExitCodeSource = Process((IFolder)lChild, aOptions, lFolderDirectoryPath, aTorneroMetadata, ref aProcessedList);
                 }
                 else if (lChild is ISequence)
                 {
-                    lExitCodeSource = (int)TSequence.Process((ISequence)lChild, aOptions, lFolderDirectoryPath, ref aTorneroMetadata, ref aProcessedList);
+                    lExitCodeSource = TSequence.Process((ISequence)lChild, aOptions, lFolderDirectoryPath, ref aTorneroMetadata, ref aProcessedList);
                 }
                 else if (lChild is IInjection)
                 {
