@@ -53,13 +53,13 @@ namespace chromeleon2mcds.Tornero
                         }
                     }
 
-                    var lInjectionMetadata = new List<TMetadata>() { };
-                    var lProcessedFolder = TInjection.Process((IInjection)lChild, lFolderDirectoryPath, ref aTorneroMetadata, "None", ref lInjectionMetadata);
-                    if (!String.IsNullOrEmpty(lProcessedFolder))
+                    var lSequenceMetadata = new List<TMetadata>() { };
+                    var lProcessedInjection = TInjection.Process((IInjection)lChild, lFolderDirectoryPath, ref aTorneroMetadata, "None", ref lSequenceMetadata);
+                    if (!String.IsNullOrEmpty(lProcessedInjection))
                     {
                         // Both the injection result and its containing directory are appended, so
                         // the list grows by two entries per successful injection.
-                        aProcessedList.Add(lProcessedFolder);
+                        aProcessedList.Add(lProcessedInjection);
                         aProcessedList.Add(lFolderDirectoryPath);
                         lExitCodeSource = 0;
                     }
