@@ -98,7 +98,7 @@ namespace chromeleon2mcds
 
 					var wTiming = new TTiming("Processing URI");
 					
-					var wMetadata = GetTorneroEmpowerMetadata();
+					var wMetadata = GetTorneroChromeleonMetadata();
 					var wCurrentFilenames = new List<string>();
 					// Each URI gets fresh metadata and its own filename list, so one URI's results
 					// never leak into the next.
@@ -282,7 +282,7 @@ namespace chromeleon2mcds
 			return 1;
 		}
 
-		private List<TMetadata> GetTorneroEmpowerMetadata()
+		private List<TMetadata> GetTorneroChromeleonMetadata()
 		{
 			var wMetadata = new List<TMetadata>();
 			
