@@ -89,7 +89,7 @@ namespace chromeleon2mcds
 		private void FormDisplay_Shown(object sender, EventArgs e)
 		{
 			// The run waits for the window before it starts writing to it.
-			TChromeleonInstance.ewh.Set();
+			TChromeleonInstance.ProgressWindowShown.Set();
 		}
 
 		private void FormDisplay_FormClosing(object sender, FormClosingEventArgs e)

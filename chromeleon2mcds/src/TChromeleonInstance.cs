@@ -69,7 +69,7 @@ namespace chromeleon2mcds
 		/// Auto-reset handle that releases InternalRun in interactive mode; each Set lets exactly
 		/// one waiting run proceed.
 		/// </summary>
-		internal static EventWaitHandle ewh = new EventWaitHandle(false,EventResetMode.AutoReset);
+		internal static EventWaitHandle ProgressWindowShown = new EventWaitHandle(false,EventResetMode.AutoReset);
 		
 		private int InternalRun()
 		{
@@ -77,7 +77,7 @@ namespace chromeleon2mcds
 			{
 				// In interactive mode the run blocks here until the progress window signals it, so
 				// messages are not lost before the window exists.
-				ewh.WaitOne();
+				ProgressWindowShown.WaitOne();
 				TLogger.HeaderInfo(TOptions.Interactive);
 			}
 
