@@ -342,8 +342,8 @@ namespace chromeleon2mcds
 
 			foreach (var wPath in aPaths)
 			{
-				var wPath2 = wPath.Trim(wChars);
-				var wUri = new Uri(wDataVault + "/" + wPath2);
+				var wTrimmedPath = wPath.Trim(wChars);
+				var wUri = new Uri(wDataVault + "/" + wTrimmedPath);
 
 				var wUriStr = wUri.ToString();
 				
