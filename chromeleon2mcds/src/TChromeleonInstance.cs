@@ -21,9 +21,7 @@ namespace chromeleon2mcds
 
 		internal static bool TestChromeleon()
 		{
-			bool wResult = true;
-
-			return wResult;
+			return true;
 		}
 
 		internal TChromeleonInstance (TOptions aOptions)
