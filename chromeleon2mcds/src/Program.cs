@@ -19,7 +19,7 @@ namespace chromeleon2mcds
 			TCommandLineOptions.Setup(ref wRootCommand);
 			wRootCommand.SetHandler<bool, bool, bool, TOptions.OptFileSystem, TOptions.OptAuthentication, TOptions.OptChromeleonFilter, bool>
 				(
-					(productName, test, b, fs, auth, filter, outputCodes) =>
+					(productName, test, batch, fs, auth, filter, outputCodes) =>
 					{
 						// Product name and output-code listing are informational and return with
 						// exit code 0 without any export.
@@ -42,7 +42,7 @@ namespace chromeleon2mcds
 							Password = Utils_Crypt.EncryptString(auth.Password)
 						};
 					  
-						MainChromeleon(new TOptions(test, b, fs, optAuth, filter));
+						MainChromeleon(new TOptions(test, batch, fs, optAuth, filter));
 					},
 					TCommandLineOptions.OptProductName,
 					TCommandLineOptions.OptTest,
