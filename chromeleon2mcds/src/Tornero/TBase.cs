@@ -83,11 +83,11 @@ namespace chromeleon2mcds.Tornero
 
         internal static void WriteString(String aString, BinaryWriter aWriter)
         {
-            byte[] lb = Encoding.UTF8.GetBytes(aString);
+            byte[] lBytes = Encoding.UTF8.GetBytes(aString);
             // The length is the UTF-8 byte count, not the character count, so non-ASCII text stays
             // readable.
-            aWriter.Write(lb.Length);
-            aWriter.Write(lb);
+            aWriter.Write(lBytes.Length);
+            aWriter.Write(lBytes);
         }
 
         internal static void WriteBytes<T>(T[] aXData, T[] aYData, BinaryWriter aWriter, int aSizeof = 8)
