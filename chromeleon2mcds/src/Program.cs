@@ -14,7 +14,7 @@ namespace chromeleon2mcds
 		[STAThread]
 		static int Main(string[] args)
 		{
-			var wRootCommand = new RootCommand("Chromeleon 2 Mnova CDS converter" + ("chromeleon2mcds".Contains("BETA") ? " (BETA)" : "") + ".");
+			var wRootCommand = new RootCommand("Chromeleon 2 Mnova CDS converter" + (TVersion.Product.Contains("BETA") ? " (BETA)" : "") + ".");
 
 			TCommandLineOptions.Setup(ref wRootCommand);
 			wRootCommand.SetHandler<bool, bool, bool, TOptions.OptFileSystem, TOptions.OptAuthentication, TOptions.OptChromeleonFilter, bool>
