@@ -23,15 +23,15 @@ namespace empower2mcds.Tornero
                 throw new System.ApplicationException("Inconsistent data");
             }
 
-            dynamic range = chrom.Get3D(ranges[0], ranges[1], ranges[2], ranges[3]);
-            if (range.Length < 3)
+            dynamic data = chrom.Get3D(ranges[0], ranges[1], ranges[2], ranges[3]);
+            if (data.Length < 3)
             {
                 throw new System.ApplicationException("Inconsistent data");
             }
 
             // If any of the three elements has another type, the whole spectra block is skipped,
             // so no count or spectra are written, yet the 2D trace below still is.
-            if (range[0] is float[] timestamps && range[1] is float[,] intensities && range[2] is float[] wavelengths)
+            if (data[0] is float[] timestamps && data[1] is float[,] intensities && data[2] is float[] wavelengths)
             {
                 int nrOfTimestamps = timestamps.Length;
                 // The count is written first, before the spectrum records for each time point.
@@ -132,14 +132,14 @@ namespace empower2mcds.Tornero
                 throw new System.ApplicationException("Inconsistent data");
             }
 
-            dynamic range = aChrom.Get2DRepresentation(ranges[0], ranges[1]);
+            dynamic data = aChrom.Get2DRepresentation(ranges[0], ranges[1]);
 
             // If either array is missing or has another type, nothing is written for the 2D trace
             // and no error is raised.
-            float[] timestamps = range[0] as float[];
+            float[] timestamps = data[0] as float[];
             if (timestamps != null)
             {
-                float[] intensities = range[1] as float[];
+                float[] intensities = data[1] as float[];
                 if (intensities != null)
                 {
                     TChannel1D.Process(ref timestamps, ref intensities, ranges, aWriter);
