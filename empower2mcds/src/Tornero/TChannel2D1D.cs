@@ -73,13 +73,13 @@ namespace empower2mcds.Tornero
                         {
                             // Copies row i_ts of the matrix, which is indexed as [time,
                             // wavelength], into a one-dimensional array.
-                            float[] filteredIntensities = new float[wavelengths.Length];
+                            float[] rowIntensities = new float[wavelengths.Length];
                             for (int i_wavelength = 0; i_wavelength < wavelengths.Length; ++i_wavelength)
                             {
-                                filteredIntensities[i_wavelength] = intensities[i_ts, i_wavelength];
+                                rowIntensities[i_wavelength] = intensities[i_ts, i_wavelength];
                             }
 
-                            TSpectrum.Process(i_ts+1, ts, ref wavelengths, ref filteredIntensities, ranges, aWriter);
+                            TSpectrum.Process(i_ts+1, ts, ref wavelengths, ref rowIntensities, ranges, aWriter);
                         }
                     }
                     else
