@@ -128,12 +128,9 @@ namespace openlab2mcds.Tornero
 
                             var spectrum = spectra[lTicIndex];
                             var time = spectraTimes[lTicIndex];
-                            var name = spectrum.Name;
-                            var spectrumTime = spectrum.Time;
-                            var spectrumId = spectrum.Id;
                             // The signal is fetched by spectrum id, which is a second blocking
                             // service call per spectrum.
-                            var signalData = service.GetSignalDataAsync(aInjectionId, spectrumId,  aLocation).GetAwaiter().GetResult();
+                            var signalData = service.GetSignalDataAsync(aInjectionId, spectrum.Id,  aLocation).GetAwaiter().GetResult();
 
                             if (signalData == null)
                             {
@@ -152,7 +149,6 @@ namespace openlab2mcds.Tornero
                             bool isEquidistant = signalData.IsEquidistant;
                             double origin = signalData.Origin;
                             double distance = signalData.Distance;
-                            string xUnit = signalData.xUnit;
                             List<double> xValues = signalData.xValues;
                             List<double> yValues = signalData.yValues;
                             if (signalData.xValues == null)

@@ -40,7 +40,6 @@ namespace openlab2mcds.Tornero
             // The point count comes from the y values. The loop below reads that many x values as
             // well.
             var lLength = lValues.Count;
-            var xUnit = signalData.xUnit;
 
             lDataTiming.StopAndLog();
 
