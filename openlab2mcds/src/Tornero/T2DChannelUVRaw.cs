@@ -126,16 +126,16 @@ namespace openlab2mcds.Tornero
 
                                     if (yValues.Length > 0)
                                     {
-                                        if (spectrum.Data is EquidistantData equidistanData)
+                                        if (spectrum.Data is EquidistantData equidistantData)
                                         {
                                             xValues = new double[yValues.Length];
-                                            xValues[0] = equidistanData.XMin;
+                                            xValues[0] = equidistantData.XMin;
                                             for (int index = 1; index < yValues.Length; index++)
                                             {
                                                 // This expands the equidistant axis. For example,
                                                 // XMin 190 and XStep 2 give 190, 192, 194, and so
                                                 // on, one x per y.
-                                                xValues[index] = xValues[index - 1] + equidistanData.XStep;
+                                                xValues[index] = xValues[index - 1] + equidistantData.XStep;
                                             }
                                         }
                                         else
