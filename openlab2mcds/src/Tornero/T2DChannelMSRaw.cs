@@ -65,7 +65,7 @@ namespace openlab2mcds.Tornero
                             throw new Exception("Retention times not found!");
                         }
 
-                        var extrationParams = new List<SpectrumExtractionParameters>();
+                        var spectraExtractionParams = new List<SpectrumExtractionParameters>();
 
                         if (chromTic != null && xValues != null)
                         {
@@ -81,7 +81,7 @@ namespace openlab2mcds.Tornero
                             // order as xValues.
                             foreach (var xValue in xValues)
                             {
-                                extrationParams.Add(new SpectrumExtractionParameters
+                                spectraExtractionParams.Add(new SpectrumExtractionParameters
                                 {
                                     MaxExtractionTime = xValue,
                                     MinExtractionTime = xValue,
@@ -91,7 +91,7 @@ namespace openlab2mcds.Tornero
                             }
                         }
 
-                        var extractedSpectra = reader.ExtractSpectra(streamsProvider, traceId, extrationParams);
+                        var extractedSpectra = reader.ExtractSpectra(streamsProvider, traceId, spectraExtractionParams);
 
                         // The spectrum loop below indexes extractedSpectra by retention-time
                         // position, so a count mismatch would pair spectra with the wrong times.
