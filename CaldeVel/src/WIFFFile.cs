@@ -187,14 +187,12 @@ namespace CaldeVel
             // This reports an unreadable period structure explicitly instead of a null reference.
             if(_scanCounts == null)
                 throw new System.IO.InvalidDataException();
-            var exp = GetExperimentByPeriod(sample, period, experiment);
-            return new Experiment(exp);
+            return new Experiment(GetExperimentByPeriod(sample, period, experiment));
         }
 
         public object GetMassSpecMethod(int sample)
         {
-            var s = _wiffFile.GetSample(sample-1);
-            return new MSMethod(s);
+            return new MSMethod(_wiffFile.GetSample(sample-1));
         }
 
         public string GetSampleName(int sample)
@@ -291,8 +289,7 @@ namespace CaldeVel
             numberOfDevices = 0;
             if(s.HasDADData)
             {
-                var dadSample = s.DADSample;
-                numberOfDevices = dadSample.NumberOfSpectra;
+                numberOfDevices = s.DADSample.NumberOfSpectra;
             }
         }
 
@@ -385,8 +382,7 @@ namespace CaldeVel
         {
             if(_scanCounts == null)
                 throw new System.IO.InvalidDataException();
-            MSExperiment exp = GetExperimentByPeriod(sample, period, experiment);
-            sourceTypeTitle = exp.Details.SourceType;
+            sourceTypeTitle = GetExperimentByPeriod(sample, period, experiment).Details.SourceType;
         }
     }
 }
