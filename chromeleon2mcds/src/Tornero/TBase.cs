@@ -21,8 +21,7 @@ namespace chromeleon2mcds.Tornero
             }
             else if (aValue is double?) {
                 if (aValue != null) {
-                    double lDoubleValue = (double)Convert.ChangeType(aValue, typeof(double));
-                    aMetadataList.Add(new TTypedMetadata<double>(aKey, lDoubleValue, isTraceLog));
+                    aMetadataList.Add(new TTypedMetadata<double>(aKey, (double)Convert.ChangeType(aValue, typeof(double)), isTraceLog));
                 }
             }
             else if (aValue != null) {
@@ -62,8 +61,7 @@ namespace chromeleon2mcds.Tornero
         internal static void WriteHeader(BinaryWriter aWriter)
         {
             aWriter.Write(4);
-            byte[] lHeader = new byte[12] { 77, 01, 00, 00, 67, 104, 4, 8, 2, 2, 32, 34 };
-            aWriter.Write(lHeader);
+            aWriter.Write(new byte[12] { 77, 01, 00, 00, 67, 104, 4, 8, 2, 2, 32, 34 });
         }
 
         internal static void WriteMetadata(ref List<TMetadata> aMetadataList, BinaryWriter aWriter)
