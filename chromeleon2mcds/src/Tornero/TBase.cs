@@ -48,12 +48,12 @@ namespace chromeleon2mcds.Tornero
             }
         }
 
-        internal static void GetMetadataFromAxis(string aAxisName, IAxis aSignalAxis, ref List<TMetadata> aMetadataList, bool isTraceLog = false)
+        internal static void GetMetadataFromAxis(string aAxisName, IAxis aAxis, ref List<TMetadata> aMetadataList, bool isTraceLog = false)
         {
-            aMetadataList.Add(new TTypedMetadata<double>(aAxisName + ".Max", aSignalAxis.Max, isTraceLog));
-            aMetadataList.Add(new TTypedMetadata<double>(aAxisName + ".Min", aSignalAxis.Min, isTraceLog));
-            aMetadataList.Add(new TTypedMetadata<String>(aAxisName + ".Quantity", aSignalAxis.Quantity, isTraceLog));
-            aMetadataList.Add(new TTypedMetadata<String>(aAxisName + ".Unit", aSignalAxis.Unit, isTraceLog));
+            aMetadataList.Add(new TTypedMetadata<double>(aAxisName + ".Max", aAxis.Max, isTraceLog));
+            aMetadataList.Add(new TTypedMetadata<double>(aAxisName + ".Min", aAxis.Min, isTraceLog));
+            aMetadataList.Add(new TTypedMetadata<String>(aAxisName + ".Quantity", aAxis.Quantity, isTraceLog));
+            aMetadataList.Add(new TTypedMetadata<String>(aAxisName + ".Unit", aAxis.Unit, isTraceLog));
         }
 
         internal static byte GetByteBool(bool aCond) => (byte)(aCond ? 1 : 0);
