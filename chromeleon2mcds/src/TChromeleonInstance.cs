@@ -119,8 +119,7 @@ namespace chromeleon2mcds
 				TLogger.Interactive("\n");
 
 				//Make sure that at least one .tornero file was actually converted
-				var wCount = wFilenames.Where(x => x.EndsWith(".tornero")).ToList().Count;
-				if (wCount == 0)
+				if (wFilenames.Where(x => x.EndsWith(".tornero")).ToList().Count == 0)
 				{
 					throw new ApplicationException("No injections were actually processed");
 				}

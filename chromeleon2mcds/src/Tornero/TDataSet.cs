@@ -98,8 +98,7 @@ namespace chromeleon2mcds.Tornero
             string parentsPath = baseDirectoryPath;
             while (subfolderPaths.Count > 0)
             {
-                string subfolderPath = subfolderPaths.Pop ();
-                parentsPath = Path.Combine (parentsPath, subfolderPath);
+                parentsPath = Path.Combine (parentsPath, subfolderPaths.Pop ());
                 TFileSystem.SetupDirectory (parentsPath);
             }
             return parentsPath;

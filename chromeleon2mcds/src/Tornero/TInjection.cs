@@ -268,8 +268,7 @@ namespace chromeleon2mcds.Tornero {
             foreach (string filter in chromeleonInjectionFilters) {
                 // Each filter is a regular expression and a partial match is enough, so the filter
                 // "Std" also matches "QC_Std_2". An invalid pattern throws here.
-                Regex rgx = new Regex(filter, RegexOptions.Compiled);
-                if (rgx.Matches(injection.Name).Count > 0) {
+                if (new Regex(filter, RegexOptions.Compiled).Matches(injection.Name).Count > 0) {
                     return true;
                 }
             }
